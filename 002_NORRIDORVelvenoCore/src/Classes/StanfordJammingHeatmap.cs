@@ -94,7 +94,7 @@ namespace NORRIDOR.Velveno.Core.Classes
                     // For example, 7.2 nm becomes 9.
                     var radius = Math.Ceiling(cell.GetCellBoundaryVertices().Max(v => GpsInterferenceGeo.DistanceNm(centre.Latitude, centre.Longitude, v.Latitude, v.Longitude))) + 1;
                     zones.Add(new GpsInterferenceZone("Stanford daily heatmap", "Jamming_" + id,
-                        null, GpsInterferenceKind.Confirmed, centre.LatitudeDegrees, centre.LongitudeDegrees,
+                        null, GpsInterferenceKind.Jamming, centre.LatitudeDegrees, centre.LongitudeDegrees,
                         new DateTimeOffset(day.Date, TimeSpan.Zero),
                         new DateTimeOffset(day.Date.AddDays(1).AddTicks(-1), TimeSpan.Zero),
                         null, null, null, radius, (int)low, id.ToLowerInvariant(), (int)total));
