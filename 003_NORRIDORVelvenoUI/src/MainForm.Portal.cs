@@ -14,6 +14,14 @@ namespace NORRIDOR.Velveno.UI
         private string _lastTechLogOperationError = string.Empty;
         private readonly NorridorVariables norridorVariables = new NorridorVariables();
 
+        private void StartPortal()
+        {
+        }
+
+        private void StopPortal()
+        {
+        }
+
         private void TryStartInitDepartureTurnaround()
         {
         }

@@ -24,11 +24,19 @@ namespace NORRIDOR.Velveno.UI
             lblVersion.Text = "v" + FileVersionInfo.GetVersionInfo(typeof(MainForm).Assembly.Location).FileVersion;
             if (MinimiseonStartupCheckbox.Checked) WindowState = FormWindowState.Minimized;
             ReadXML();
+            LoadAlternates();
             StartNorridorLink();
+            StartPortal();
+        }
+
+        private void LoadAlternates()
+        {
         }
 
         private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
         {
+            StopGpsMonitor();
+            StopPortal();
             StopNorridorLink();
         }
 
