@@ -78,8 +78,8 @@ namespace NORRIDOR.Velveno.UI
                     var next = string.Join(" ", current, group).Trim();
 
                     // Because the test is >=, a joined group never reaches limit. Only a single
-                    // long word can.
-                    if (next.Length >= limit)
+                    // long word can; as the first word it starts the first group, not an empty one.
+                    if (next.Length >= limit && current.Length > 0)
                     {
                         result.Add(current);
                         current = group;

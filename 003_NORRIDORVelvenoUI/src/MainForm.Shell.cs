@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Windows.Forms;
+using NORRIDOR.Velveno.Core;
 
 namespace NORRIDOR.Velveno.UI
 {
@@ -29,8 +30,23 @@ namespace NORRIDOR.Velveno.UI
             StartPortal();
         }
 
+        private readonly AlternateCalculator AltnCalc = new AlternateCalculator();
+
+        // The AltnDB tile shows how many destinations Resources\alternates.db holds, or why it failed.
         private void LoadAlternates()
         {
+            try
+            {
+                AltnCalc.LoadData();
+                AltnDBTile.Text = "AltnDB: " + AltnCalc.AltnList.Count + " destinations loaded";
+                AltnDBTile.Style = MetroFramework.MetroColorStyle.Green;
+            }
+            catch (Exception ex)
+            {
+                AltnDBTile.Text = "AltnDB not loaded: " + ex.Message;
+                AltnDBTile.Style = MetroFramework.MetroColorStyle.Red;
+                UiDiagnosticsLog.Write("Alternates database", ex);
+            }
         }
 
         private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
