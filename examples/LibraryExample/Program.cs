@@ -1,12 +1,11 @@
 // Example: the libraries' public jobs on input this program makes in a temp folder.
 // Run under Mono with MONO_IOMAP=all (AlternateCalculator opens "Resources\alternates.db").
+using H3;
+using H3.Model;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Linq;
-using H3;
-using H3.Model;
 using NORRIDOR.Perf.Core;
 using NORRIDOR.Velveno.Core;
 using NORRIDOR.Velveno.Core.Classes;
