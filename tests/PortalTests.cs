@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Newtonsoft.Json.Linq;
+using NORRIDOR.Velveno.Core;
+using NORRIDOR.Velveno.UI;
+using Xunit;
+
+namespace NORRIDOR.Velveno.Tests
+{
+    public class PortalTests : IDisposable
+    {
+        // A portal on loopback that wants the token "t", serves Files by path and keeps the POSTs.
+        private sealed class Portal : IDisposable
+        {
+            private readonly HttpListener listener = new HttpListener();
+            public readonly Dictionary<string, string> Files = new Dictionary<string, string> { ["/api/aircraft"] = "[{\"Registration\":\"D-ABCD\",\"FleetId\":7}]" };
+            public readonly List<string> Received = new List<string>();
+            public readonly string Url;
+
+            public Portal(int port = 0)
+            {
+                Url = "http://127.0.0.1:" + (port == 0 ? FreePort() : port) + "/";
+                listener.Prefixes.Add(Url);
+                listener.Start();
+                Task.Run(async () =>
+                {
+                    while (true)
+                    {
+                        var c = await listener.GetContextAsync();
+                        string body = new StreamReader(c.Request.InputStream).ReadToEnd(), path = c.Request.Url.AbsolutePath, answer = "{}";
+                        bool post = c.Request.HttpMethod == "POST";
+                        c.Response.StatusCode = c.Request.Headers["Authorization"] != "Bearer t" ? 401 : post || Files.TryGetValue(path, out answer) ? 200 : 404;
+                        if (post && c.Response.StatusCode == 200) lock (Received) Received.Add(path + " " + body);
+                        var bytes = Encoding.UTF8.GetBytes(answer ?? "{}");
+                        c.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                        c.Response.Close();
+                    }
+                });
+            }
+
+            public List<string> WaitFor(int count)
+            {
+                for (int i = 0; i < 400 && Received.Count < count; i++) Thread.Sleep(50);
+                lock (Received) return Received.ToList();
+            }
+
+            public void Dispose() => listener.Close();
+        }
+
+        private readonly Portal portal = new Portal();
+        private readonly string log = Path.GetTempFileName();
+
+        public PortalTests() => UiDiagnosticsLog.Path = log;
+
+        public void Dispose() { portal.Dispose(); File.Delete(log); }
+
+        private static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        private static object Member(object target, string name, object value = null)
+        {
+            var field = typeof(MainForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
+            if (field != null) { if (value != null) field.SetValue(target, value); return field.GetValue(target); }
+            return typeof(MainForm).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, (object[])value);
+        }
+
+        // A main form whose NORRIDOR link is up with the registration from Qs0, using the client.
+        // On this branch NorridorSocket is a stand-in, so "connected" is set on it directly.
+        private static MainForm Form(PortalClient client)
+        {
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            var form = new MainForm();
+            Member(form, "StartNorridorLink", new object[0]);
+            typeof(NorridorSocket).GetProperty("IsConnected").SetValue(Member(form, "NORRIDORSocket"), true);
+            Member(form, "NORRIDORReg", "D-ABCD");
+            Member(form, "_norridorRegistrationReceived", true);
+            Member(form, "aircraftCheckoutClient", client);
+            return form;
+        }
+
+        private string[] WaitForLog(int lines)
+        {
+            for (int i = 0; i < 400 && File.ReadAllLines(log).Length < lines; i++) Thread.Sleep(50);
+            return File.ReadAllLines(log);
+        }
+
+        private static Task Sync(MainForm form) => (Task)Member(form, "SyncTechLogAsync", new object[0]);
+
+        [Fact]
+        public async Task Tech_log_sync_applies_each_new_defect_once_and_reports_unknown_mappings_failed()
+        {
+            portal.Files["/api/defects/D-ABCD"] = "[{\"Id\":\"D1\",\"MEL\":{\"NORRIDOR_Malfunction\":\"APU_GEN-Sev\"}},{\"Id\":\"D2\",\"MEL\":{\"NORRIDOR_Malfunction\":\"COFFEE-Sev\"}},{\"Id\":\"D3\",\"State\":1,\"MEL\":{\"NORRIDOR_Malfunction\":\"PACK1-Sev\"}}]";
+            var form = Form(new PortalClient(portal.Url, "t"));
+            await Sync(form);
+            await Sync(form);
+            Member(form, "QueueFlightStatus", new object[] { "Boarding", null });
+
+            var received = portal.WaitFor(3);
+            Assert.Equal(new[] { "/api/techlog {\"DefectId\":\"D1\",\"State\":1}", "/api/techlog {\"DefectId\":\"D2\",\"State\":2}" }, received.Take(2));
+            Assert.StartsWith("/api/flightstatus {\"Status\":\"Boarding\"", received[2]);
+            var box = ((Control)Member(form, "TechLogSyncDebugBox")).Text;
+            Assert.Equal("TECH LOG SYNC\r\nAircraft: D-ABCD (fleet 7)\r\nWorkspace: matched | Active defects: 3 | Managed in NORRIDOR: 2\r\nStatus: D2 failed: NORRIDOR variable is not recognised", box);
+
+            Member(form, "aircraftCheckoutClient", new PortalClient(portal.Url, "wrong"));
+            await Sync(form);
+            Assert.Contains("Workspace: lookup failed | Active defects: — |", ((Control)Member(form, "TechLogSyncDebugBox")).Text);
+        }
+
+        [Theory]
+        [InlineData(null, "missing NORRIDOR malfunction mapping")]
+        [InlineData("APU_GEN", "invalid NORRIDOR malfunction mapping")]
+        [InlineData("apu_gen-Minor", "")]
+        public async Task A_defect_mapping_needs_a_catalogued_variable_and_a_severity(string mapping, string error)
+        {
+            var form = Form(new PortalClient(portal.Url, "t"));
+            var entry = new AcarsInfo.TechLogEntry { Id = "D9", MEL = new AcarsInfo.TechLogEntry.MelItem { NORRIDOR_Malfunction = mapping } };
+            Assert.Equal(error == "", await (Task<bool>)Member(form, "ApplyAcarsTechLogAsync", new object[] { entry }));
+            Assert.Equal(error, Member(form, "_lastTechLogOperationError"));
+            Assert.Equal("/api/techlog {\"DefectId\":\"D9\",\"State\":" + (error == "" ? 1 : 2) + "}", portal.WaitFor(1).Single());
+        }
+
+        [Fact]
+        public async Task Heartbeat_sends_registration_fleet_and_turnaround_and_starts_the_init_turnaround_once()
+        {
+            var form = Form(new PortalClient(portal.Url, "t"));
+            await Sync(form);
+            var link = (OrchestrationLink)Member(form, "turnaroundStageCoordinator");
+            link.ResetSession("");
+            link.ObserveNorridorLine("addon=GROUND.HANDLING;;;;V1|STATE3|s1|5|BASE|TA-1|ARRIVAL|AUTO|DEBOARDING|None|D-ABCD|0\n");
+            Member(form, "_departureTurnaroundRequestedByInit", true);
+            Member(form, "_departureTurnaroundRequestedUtc", (DateTime?)DateTime.UtcNow);
+            Member(form, "UpdateTelemetryAsync", new object[0]);
+            portal.WaitFor(1);
+            Member(form, "UpdateTelemetryAsync", new object[0]);
+
+            var sent = portal.WaitFor(2).Select(r => JObject.Parse(r.Substring("/api/telemetry ".Length))).ToArray();
+            Assert.Equal(("D-ABCD", 7, "TA-1", 5L, "AUTO"), ((string)sent[0]["Registration"], (int)sent[0]["FleetId"], (string)sent[0]["TurnaroundCycleId"], (long)sent[0]["TurnaroundRevision"], (string)sent[0]["TurnaroundMode"]));
+            Assert.Equal((true, false), ((bool)sent[0]["TurnaroundReset"], (bool)sent[1]["TurnaroundReset"]));
+            Assert.Equal(32, ((string)sent[0]["TurnaroundResetToken"]).Length);
+        }
+
+        [Fact]
+        public void Without_a_token_the_heartbeat_reports_portal_authorization_required_once()
+        {
+            var form = Form(new PortalClient(portal.Url, ""));
+            Member(form, "UpdateTelemetryAsync", new object[0]);
+            Member(form, "UpdateTelemetryAsync", new object[0]);
+            Assert.EndsWith("Turnaround telemetry idle: portal authorization required", Assert.Single(File.ReadAllLines(log)));
+        }
+
+        [Fact]
+        public async Task Reports_go_out_in_queue_order_and_a_failed_one_is_logged_without_stopping_the_queue()
+        {
+            var client = new PortalClient(portal.Url, "t");
+            for (int i = 0; i < 5; i++)
+            {
+                client.QueueStreamInfo(new StreamInfo { Registration = "R" + i });
+                client.QueueTechLogState("D" + i, 1);
+                client.QueueFlightStatus("Boarding", null, "VEL" + i, "R" + i, i);
+            }
+            var expected = Enumerable.Range(0, 5).SelectMany(i => new[] { "/api/telemetry R" + i, "/api/techlog D" + i, "/api/flightstatus VEL" + i });
+            Assert.Equal(expected, portal.WaitFor(15).Select(r => r.Split(' ')[0] + " " + Regex.Match(r, "\"(Registration|DefectId|FlightNumber)\":\"(\\w+)\"").Groups[2].Value));
+
+            new PortalClient(portal.Url, "wrong").QueueTechLogState("D1", 1);
+            Assert.EndsWith("Portal report not sent: api/techlog: Response status code does not indicate success: 401 (Unauthorized).", WaitForLog(1)[0]);
+            await Assert.ThrowsAsync<HttpRequestException>(() => new PortalClient(portal.Url, "wrong").FindAircraftAsync("D-ABCD"));
+
+            int port = FreePort();
+            var down = new PortalClient("http://127.0.0.1:" + port, "t");
+            down.QueueTechLogState("D1", 1);
+            Assert.Contains("Portal report not sent: api/techlog: ", WaitForLog(2)[1]);
+            using (var late = new Portal(port))
+            {
+                down.QueueTechLogState("D2", 2);
+                Assert.Equal("/api/techlog {\"DefectId\":\"D2\",\"State\":2}", late.WaitFor(1).Single());
+            }
+        }
+    }
+}
