@@ -18,6 +18,11 @@ using Xunit;
 
 namespace NORRIDOR.Velveno.Tests
 {
+    // The tests read UiDiagnosticsLog, whose path is one for the process, so they run alone.
+    [CollectionDefinition("UiDiagnosticsLog", DisableParallelization = true)]
+    public class UiDiagnosticsLogCollection { }
+
+    [Collection("UiDiagnosticsLog")]
     public class PortalTests : IDisposable
     {
         // A portal on loopback that wants the token "t", serves Files by path and keeps the POSTs.
@@ -95,10 +100,10 @@ namespace NORRIDOR.Velveno.Tests
             return form;
         }
 
-        private string[] WaitForLog(int lines)
+        private string[] Log(string title, int count = 0)
         {
-            for (int i = 0; i < 400 && File.ReadAllLines(log).Length < lines; i++) Thread.Sleep(50);
-            return File.ReadAllLines(log);
+            for (int i = 0; i < 400 && File.ReadAllLines(log).Count(l => l.Contains(title)) < count; i++) Thread.Sleep(50);
+            return File.ReadAllLines(log).Where(l => l.Contains(title)).ToArray();
         }
 
         private static Task Sync(MainForm form) => (Task)Member(form, "SyncTechLogAsync", new object[0]);
@@ -162,7 +167,7 @@ namespace NORRIDOR.Velveno.Tests
             var form = Form(new PortalClient(portal.Url, ""));
             Member(form, "UpdateTelemetryAsync", new object[0]);
             Member(form, "UpdateTelemetryAsync", new object[0]);
-            Assert.EndsWith("Turnaround telemetry idle: portal authorization required", Assert.Single(File.ReadAllLines(log)));
+            Assert.EndsWith("Turnaround telemetry idle: portal authorization required", Assert.Single(Log("Turnaround telemetry idle")));
         }
 
         [Fact]
@@ -179,13 +184,13 @@ namespace NORRIDOR.Velveno.Tests
             Assert.Equal(expected, portal.WaitFor(15).Select(r => r.Split(' ')[0] + " " + Regex.Match(r, "\"(Registration|DefectId|FlightNumber)\":\"(\\w+)\"").Groups[2].Value));
 
             new PortalClient(portal.Url, "wrong").QueueTechLogState("D1", 1);
-            Assert.EndsWith("Portal report not sent: api/techlog: Response status code does not indicate success: 401 (Unauthorized).", WaitForLog(1)[0]);
+            Assert.EndsWith("Portal report not sent: api/techlog: Response status code does not indicate success: 401 (Unauthorized).", Log("Portal report not sent", 1)[0]);
             await Assert.ThrowsAsync<HttpRequestException>(() => new PortalClient(portal.Url, "wrong").FindAircraftAsync("D-ABCD"));
 
             int port = FreePort();
             var down = new PortalClient("http://127.0.0.1:" + port, "t");
             down.QueueTechLogState("D1", 1);
-            Assert.Contains("Portal report not sent: api/techlog: ", WaitForLog(2)[1]);
+            Assert.Contains("Portal report not sent: api/techlog: ", Log("Portal report not sent", 2)[1]);
             using (var late = new Portal(port))
             {
                 down.QueueTechLogState("D2", 2);

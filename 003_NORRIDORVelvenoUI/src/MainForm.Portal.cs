@@ -30,7 +30,8 @@ namespace NORRIDOR.Velveno.UI
         private void StartPortal()
         {
             aircraftCheckoutClient = new PortalClient(ConfigurationManager.AppSettings["PortalUrl"], ConfigurationManager.AppSettings["PortalToken"]);
-            portalTimer.Tick += (s, e) => { UpdateTelemetryAsync(); SyncTechLogAsync(); };
+            // The heartbeat follows the sync, so it carries the fleet of the aircraft just looked up.
+            portalTimer.Tick += async (s, e) => { await SyncTechLogAsync(); UpdateTelemetryAsync(); };
             portalTimer.Start();
         }
 
@@ -70,7 +71,8 @@ namespace NORRIDOR.Velveno.UI
         /// Finds the Qs0 registration's aircraft in the portal workspace, applies each of its
         /// active defects that is neither applied by the portal's record nor handled since the
         /// registration arrived, and shows the outcome in TechLogSyncDebugBox. A failed defect is
-        /// tried again only for a new registration or after a restart.
+        /// tried again only when the registration arrives anew (new link or aircraft) or after a
+        /// restart.
         /// </summary>
         private async Task SyncTechLogAsync()
         {
@@ -83,6 +85,7 @@ namespace NORRIDOR.Velveno.UI
                 if (!IsNorridorConnected || !_norridorRegistrationReceived || string.IsNullOrWhiteSpace(NORRIDORReg) || aircraftCheckoutClient == null || !aircraftCheckoutClient.IsAuthorized)
                 {
                     _techLogRegistration = null;
+                    _techLogApplied.Clear();
                     _techLogWorkspace = TechLogWorkspaceState.Pending;
                     note = aircraftCheckoutClient?.IsAuthorized == true ? "Waiting" : "Waiting for portal authorization";
                     return;
@@ -109,15 +112,16 @@ namespace NORRIDOR.Velveno.UI
             }
             catch (Exception ex)
             {
+                // A portal that stays down is logged when the lookup starts failing, not on every tick.
+                if (_techLogWorkspace != TechLogWorkspaceState.LookupFailed) UiDiagnosticsLog.Write("Tech log sync failed", ex);
                 _techLogWorkspace = TechLogWorkspaceState.LookupFailed;
                 note = "Portal lookup failed: " + ex.Message;
-                UiDiagnosticsLog.Write("Tech log sync failed", ex);
             }
             finally
             {
                 _techLogSyncRunning = false;
-                string fleet = aircraftCheckoutClient?.SelectedFleetId is int id ? " (fleet " + id + ")" : "";
-                TechLogSyncDebugBox.Text = "TECH LOG SYNC\r\nAircraft: " + (_techLogRegistration == null ? "waiting for Qs0 registration" : _techLogRegistration + fleet) +
+                string fleet = _techLogWorkspace == TechLogWorkspaceState.Matched && aircraftCheckoutClient.SelectedFleetId is int id ? " (fleet " + id + ")" : "";
+                TechLogSyncDebugBox.Text = "TECH LOG SYNC\r\nAircraft: " + (_norridorRegistrationReceived && !string.IsNullOrWhiteSpace(NORRIDORReg) ? NORRIDORReg + fleet : "waiting for Qs0 registration") +
                     "\r\nWorkspace: " + Regex.Replace(_techLogWorkspace.ToString(), "(?<=[a-z])(?=[A-Z])", " ").ToLowerInvariant() +
                     " | Active defects: " + (active?.ToString() ?? "—") + " | Managed in NORRIDOR: " + _techLogApplied.Count +
                     "\r\nStatus: " + (_techLogWorkspace == TechLogWorkspaceState.NotFound ? "Aircraft not in the portal workspace" : note ?? _techLogStatus ?? "Up to date");
