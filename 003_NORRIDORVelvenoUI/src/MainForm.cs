@@ -147,7 +147,7 @@ namespace NORRIDOR.Velveno.UI
                 this.CancelPendingAzf("flight number changed");
                 // Both the long and short airline codes are stripped, so the flight number may be
                 // typed with or without a prefix. Only 1 to 4 remaining characters are accepted.
-                string FltNumber = this.CDUScratchpad.Replace(this.LongAirLineCode, "").Replace(this.AirLineCode, "");
+                string FltNumber = new[] { this.LongAirLineCode, this.AirLineCode }.Where(code => code.Length > 0).Aggregate(this.CDUScratchpad, (text, code) => text.Replace(code, ""));
                 // DELETE clears the flight identity and the Hoppie callsign without starting a new
                 // flight or sending a status report.
                 if (this.CDUScratchpad == "DELETE")
