@@ -172,7 +172,7 @@ namespace NORRIDOR.Velveno.Tests
             server.Stop();
             reply = await client.SendAsync("telex", "NRD", "X");
             Assert.False(reply.Ok);
-            Assert.StartsWith("server unreachable", reply.Text);
+            Assert.Equal("server unreachable", reply.Text);
         }
 
         [Fact]

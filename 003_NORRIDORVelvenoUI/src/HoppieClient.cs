@@ -91,7 +91,8 @@ namespace NORRIDOR.Velveno.UI
             }
             catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException || ex is InvalidOperationException || ex is UriFormatException || ex is ArgumentException)
             {
-                reply = new HoppieReply(false, "server unreachable: " + ex.GetBaseException().Message);
+                UiDiagnosticsLog.Write("Hoppie " + type, ex.GetBaseException().Message);
+                reply = new HoppieReply(false, "server unreachable");
             }
             LastError = reply.Ok ? null : reply.Text;
             return reply;
