@@ -85,7 +85,7 @@ namespace NORRIDOR.Velveno.UI
             {
                 var request = await Hoppie.SendAsync("telex", HoppieAirline, "REQUEST " + (full ? "INIT" : scope.ToUpperInvariant()) + " DATA " + Hoppie.Callsign);
                 ShowHoppieState();
-                try { if (request.Ok) flight = await PortalClient.LookupFlightAsync(flightNumber); }
+                try { if (request.Ok && aircraftCheckoutClient != null) flight = await aircraftCheckoutClient.LookupFlightAsync(flightNumber); }
                 catch (Exception ex) when (ex is System.Net.Http.HttpRequestException || ex is TaskCanceledException || ex is Newtonsoft.Json.JsonException || ex is UriFormatException || ex is ArgumentException)
                 {
                     UiDiagnosticsLog.Write("Portal flight " + flightNumber, ex);
