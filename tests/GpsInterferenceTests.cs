@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using H3;
 using H3.Model;
@@ -67,46 +64,23 @@ namespace NORRIDOR.Velveno.Tests
         {
             var centre = Heatmap(DateTime.UtcNow.Date);
             var zone = StanfordJammingHeatmap.LoadRecent(Root, 3, DateTime.UtcNow).Single();
-            Exception failure = null;
-            var thread = new Thread(() =>
+            using (var form = new LinkedForm().Open())
             {
-                try
-                {
-                    using (var form = new MainForm())
-                    {
-                        form.CreateControl();
-                        Control Field(string name) => (Control)typeof(MainForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-                        var tile = Field("GpsInterferenceStatusTile");
-                        var detail = Field("GpsInterferenceDetailBox");
-                        // NORRIDOR's lines come in on the link's own thread.
-                        void Fly(string position) => Task.Run(() => typeof(MainForm).GetMethod("ObserveGpsPosition", BindingFlags.NonPublic | BindingFlags.Instance)
-                            .Invoke(form, new object[] { "Qs121", position })).Wait();
-                        void Until(string status)
-                        {
-                            var clock = Stopwatch.StartNew();
-                            while (!tile.Text.StartsWith(status) && clock.Elapsed.TotalSeconds < 60) { Application.DoEvents(); Thread.Sleep(20); }
-                            Assert.StartsWith(status, tile.Text);
-                        }
+                var toggle = form.Field<CheckBox>("GpsInterferenceEnabledToggle");
+                void Until(string status) { form.Until(() => form.Text("GpsInterferenceStatusTile").StartsWith(status)); Assert.StartsWith(status, form.Text("GpsInterferenceStatusTile")); }
 
-                        ((CheckBox)Field("GpsInterferenceEnabledToggle")).Checked = true;
-                        Until("GPS Interference: loaded 1 Stanford zones (1 with evidence)");
-                        Fly(FormattableString.Invariant($"{centre.LatitudeDegrees};{centre.LongitudeDegrees}"));
-                        Until("GPS Interference: entered jamming zone " + zone.Name);
-                        Assert.Contains("Qs572=" + zone.ToQs572(zone.DerivedRadiusNm.Value), detail.Text);
-                        Assert.Contains("Zone " + zone.Name + " (Stanford daily heatmap): Jamming", detail.Text);
-                        Fly("10.5;-20.25");
-                        Until("GPS Interference: exited jamming zone");
-                        Assert.Contains("Qs572=" + GpsInterferenceMonitor.ClearQs572, detail.Text);
-                        ((CheckBox)Field("GpsInterferenceEnabledToggle")).Checked = false;
-                        Assert.Equal("GPS Interference: disabled", tile.Text);
-                    }
-                }
-                catch (Exception ex) { failure = ex; }
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            Assert.True(thread.Join(180000));
-            if (failure != null) throw new Exception("Form run failed", failure);
+                UiThread.Run(() => toggle.Checked = true);
+                Until("GPS Interference: loaded 1 Stanford zones (1 with evidence)");
+                form.Send(FormattableString.Invariant($"Qs121={centre.LatitudeDegrees};{centre.LongitudeDegrees}"));
+                Assert.Equal("Qs572=" + zone.ToQs572(zone.DerivedRadiusNm.Value), form.Expect("Qs572="));
+                Until("GPS Interference: entered jamming zone " + zone.Name);
+                Assert.Contains("Zone " + zone.Name + " (Stanford daily heatmap): Jamming", form.Text("GpsInterferenceDetailBox"));
+                form.Send("Qs121=10.5;-20.25");
+                Assert.Equal("Qs572=" + GpsInterferenceMonitor.ClearQs572, form.Expect("Qs572="));
+                Until("GPS Interference: exited jamming zone");
+                UiThread.Run(() => toggle.Checked = false);
+                Assert.Equal("GPS Interference: disabled", form.Text("GpsInterferenceStatusTile"));
+            }
         }
 
         [Fact]

@@ -30,33 +30,30 @@ namespace NORRIDOR.Velveno.Tests
         });
 
         internal static T Run<T>(Func<T> action) => (T)invoker.Value.Invoke(action);
+        internal static void Run(Action action) => invoker.Value.Invoke(action);
     }
 
-    // The NORRIDOR link and the CDU INIT pages through MainForm, with a listener standing in for
-    // NORRIDOR: it sends CDU keys as "Qs75=<key>" and reads the rows VELVENO draws.
-    public class NorridorLinkTests : IDisposable
+    // MainForm shown on the UI thread with a listener on port 0 standing in for NORRIDOR (the port
+    // box is set before load): it reads the lines VELVENO sends and sends NORRIDOR's. Test classes
+    // open one or derive from it.
+    public class LinkedForm : IDisposable
     {
-        private static readonly string AcarsData = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "ACARSDATA.xml");
         private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly BlockingCollection<string> received = new BlockingCollection<string>();
         private MainForm form;
         private TcpClient peer;
 
-        public NorridorLinkTests()
-        {
-            File.Delete(AcarsData);
-            listener.Start();
-            Open();
-        }
+        public LinkedForm() => listener.Start();
 
         // Shows MainForm with the port box set before load, and accepts its link.
-        private void Open()
+        internal LinkedForm Open()
         {
-            form = UiThread.Run(() => { var f = new MainForm(); ((Control)Member("ServerPort").GetValue(f)).Text = ((IPEndPoint)listener.LocalEndpoint).Port.ToString(); f.Show(); return f; });
+            UiThread.Run(() => { form = new MainForm(); Field<Control>("ServerPort").Text = ((IPEndPoint)listener.LocalEndpoint).Port.ToString(); form.Show(); });
             Accept();
+            return this;
         }
 
-        private void Accept()
+        internal void Accept()
         {
             var accept = listener.AcceptTcpClientAsync();
             Assert.True(accept.Wait(30000));
@@ -65,32 +62,68 @@ namespace NORRIDOR.Velveno.Tests
             new Thread(() => { try { string line; while ((line = reader.ReadLine()) != null) received.Add(line); } catch (IOException) { } catch (ObjectDisposedException) { } }) { IsBackground = true }.Start();
         }
 
-        private void Close()
+        internal void Close()
         {
-            form.Invoke((Action)form.Close);
-            peer.Close();
+            UiThread.Run(form.Close);
+            Drop();
         }
 
-        public void Dispose()
+        internal void Drop() => peer.Close();
+
+        public virtual void Dispose()
         {
             Close();
             listener.Stop();
-            File.Delete(AcarsData);
         }
 
-        private static FieldInfo Member(string name) => typeof(MainForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
-        private Control Box(string name) => Field<Control>(name);
-        private T Field<T>(string name) => (T)form.Invoke((Func<object>)(() => Member(name).GetValue(form)));
-        private string Text(string name) => (string)form.Invoke((Func<object>)(() => Box(name).Text));
-        private void Send(string line) { var bytes = System.Text.Encoding.UTF8.GetBytes(line + "\n"); peer.GetStream().Write(bytes, 0, bytes.Length); }
-        private void Keys(params string[] keys) { foreach (var key in keys) Send("Qs75=" + key); }
+        // On the UI thread: a field's value (set first when a value is given), or what a method
+        // returns for the arguments given as the value.
+        internal object Member(string name, object value = null) => UiThread.Run(() =>
+        {
+            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            var field = typeof(MainForm).GetField(name, flags);
+            if (field == null) return typeof(MainForm).GetMethod(name, flags).Invoke(form, (object[])value ?? new object[0]);
+            if (value != null) field.SetValue(form, value);
+            return field.GetValue(form);
+        });
+
+        internal T Field<T>(string name) => (T)Member(name);
+        internal string Text(string name) => UiThread.Run(() => Field<Control>(name).Text);
+        internal void Send(string line) { var bytes = System.Text.Encoding.UTF8.GetBytes(line + "\n"); peer.GetStream().Write(bytes, 0, bytes.Length); }
+        internal void Keys(params string[] keys) { foreach (var key in keys) Send("Qs75=" + key); }
+
+        // Waits up to a minute for the condition, read on the UI thread.
+        internal bool Until(Func<bool> done)
+        {
+            for (int i = 0; i < 600 && !UiThread.Run(done); i++) Thread.Sleep(100);
+            return UiThread.Run(done);
+        }
 
         // Takes what VELVENO sent until a line starts with the text (its rows: "Qs<76+row>=<mode><text>").
-        private string Expect(string start)
+        internal string Expect(string start)
         {
             var seen = new List<string>();
             while (received.TryTake(out string line, 30000)) { seen.Add(line); if (line.StartsWith(start, StringComparison.Ordinal)) return line; }
             throw new Xunit.Sdk.XunitException("VELVENO did not send " + start + ", only:\n" + string.Join("\n", seen));
+        }
+    }
+
+    // The NORRIDOR link and the CDU INIT pages through MainForm: NORRIDOR sends CDU keys as
+    // "Qs75=<key>" and reads the rows VELVENO draws.
+    public class NorridorLinkTests : LinkedForm
+    {
+        private static readonly string AcarsData = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "ACARSDATA.xml");
+
+        public NorridorLinkTests()
+        {
+            File.Delete(AcarsData);
+            Open();
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            File.Delete(AcarsData);
         }
 
         private string FuelId() => Expect("addon=GROUND.HANDLING;;;;V1|EVENT|2|FUEL.PREPARE|").Split('|').Last();
@@ -111,7 +144,7 @@ namespace NORRIDOR.Velveno.Tests
             Thread.Sleep(1500);
             Assert.True(int.TryParse(Text("NORRIDORSentSecond"), out _));
 
-            peer.Close();
+            Drop();
             Accept();
             Expect("addon=GROUND.HANDLING;;;;V1|QUERY|");
             Expect("Qs76=+ACARS_INIT/PRES");
@@ -121,7 +154,7 @@ namespace NORRIDOR.Velveno.Tests
         [Fact]
         public void Keypad_and_INIT_keys_enter_the_flight_and_it_survives_a_restart()
         {
-            form.Invoke((Action)(() => Box("ShortAirlineCodeBox").Text = "XY"));
+            UiThread.Run(() => Field<Control>("ShortAirlineCodeBox").Text = "XY");
             Keys("X", "Y", "1", "2", "3", "CLR");
             Expect("Qs89=+XY123");
             Expect("Qs89=+XY12");
@@ -155,7 +188,7 @@ namespace NORRIDOR.Velveno.Tests
             Assert.Equal("Qs438=1;2;3;4;5;6;7;8;9;27558;11;", Expect("Qs438="));
             Keys("2", "5", "0", "44");
             Expect("Qs89=+INVALID ENTRY");
-            form.Invoke((Action)(() => Member("UnitsOfMeasure").SetValue(form, "LB")));
+            Member("UnitsOfMeasure", "LB");
             Keys("CLR", "2", "5", "0", "44");
             Assert.Equal("Qs438=1;2;3;4;5;6;7;8;9;250000;11;", Expect("Qs438="));
         }
@@ -189,7 +222,7 @@ namespace NORRIDOR.Velveno.Tests
         [Fact]
         public void Page_keys_open_the_ACARS_menu_INIT_2_crew_and_previous_flight_pages()
         {
-            form.Invoke((Action)(() => Field<AcarsInfo>("Acars").PreviousFlightReport.Add("FLIGHT=XY12")));
+            UiThread.Run(() => Field<AcarsInfo>("Acars").PreviousFlightReport.Add("FLIGHT=XY12"));
             Keys("46");
             Expect("Qs76=+ACARS_MENU");
             Keys("41", "50");

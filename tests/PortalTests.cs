@@ -5,12 +5,10 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 using NORRIDOR.Velveno.Core;
 using NORRIDOR.Velveno.UI;
@@ -68,7 +66,9 @@ namespace NORRIDOR.Velveno.Tests
 
         public PortalTests() => UiDiagnosticsLog.Path = log;
 
-        public void Dispose() { portal.Dispose(); File.Delete(log); }
+        private LinkedForm form;
+
+        public void Dispose() { form?.Dispose(); portal.Dispose(); File.Delete(log); }
 
         private static int FreePort()
         {
@@ -79,25 +79,15 @@ namespace NORRIDOR.Velveno.Tests
             return port;
         }
 
-        private static object Member(object target, string name, object value = null)
+        // A main form linked to NORRIDOR, which sends the registration as Qs0, using the client; the
+        // tests run the heartbeat and the sync themselves.
+        private void Form(PortalClient client)
         {
-            var field = typeof(MainForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
-            if (field != null) { if (value != null) field.SetValue(target, value); return field.GetValue(target); }
-            return typeof(MainForm).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, (object[])value);
-        }
-
-        // A main form whose NORRIDOR link is up with the registration from Qs0, using the client.
-        // On this branch NorridorSocket is a stand-in, so "connected" is set on it directly.
-        private static MainForm Form(PortalClient client)
-        {
-            WindowsFormsSynchronizationContext.AutoInstall = false;
-            var form = new MainForm();
-            Member(form, "StartNorridorLink", new object[0]);
-            typeof(NorridorSocket).GetProperty("IsConnected").SetValue(Member(form, "NORRIDORSocket"), true);
-            Member(form, "NORRIDORReg", "D-ABCD");
-            Member(form, "_norridorRegistrationReceived", true);
-            Member(form, "aircraftCheckoutClient", client);
-            return form;
+            form = new LinkedForm().Open();
+            form.Member("StopPortal");
+            form.Member("aircraftCheckoutClient", client);
+            form.Send("Qs0=D-ABCD");
+            Assert.True(form.Until(() => (bool)form.Member("_norridorRegistrationReceived")));
         }
 
         private string[] Log(string title, int count = 0)
@@ -106,26 +96,27 @@ namespace NORRIDOR.Velveno.Tests
             return File.ReadAllLines(log).Where(l => l.Contains(title)).ToArray();
         }
 
-        private static Task Sync(MainForm form) => (Task)Member(form, "SyncTechLogAsync", new object[0]);
+        private Task Sync() => (Task)form.Member("SyncTechLogAsync");
 
         [Fact]
         public async Task Tech_log_sync_applies_each_new_defect_once_and_reports_unknown_mappings_failed()
         {
             portal.Files["/api/defects/D-ABCD"] = "[{\"Id\":\"D1\",\"MEL\":{\"NORRIDOR_Malfunction\":\"APU_GEN-Sev\"}},{\"Id\":\"D2\",\"MEL\":{\"NORRIDOR_Malfunction\":\"COFFEE-Sev\"}},{\"Id\":\"D3\",\"State\":1,\"MEL\":{\"NORRIDOR_Malfunction\":\"PACK1-Sev\"}}]";
-            var form = Form(new PortalClient(portal.Url, "t"));
-            await Sync(form);
-            await Sync(form);
-            Member(form, "QueueFlightStatus", new object[] { "Boarding", null });
+            Form(new PortalClient(portal.Url, "t"));
+            await Sync();
+            await Sync();
+            form.Member("QueueFlightStatus", new object[] { "Boarding", null });
 
+            form.Expect("Qs601=1;6;082547");
+            Assert.Equal("Qi130=1", form.Expect(""));
             var received = portal.WaitFor(3);
             Assert.Equal(new[] { "/api/techlog {\"DefectId\":\"D1\",\"State\":1}", "/api/techlog {\"DefectId\":\"D2\",\"State\":2}" }, received.Take(2));
             Assert.StartsWith("/api/flightstatus {\"Status\":\"Boarding\"", received[2]);
-            var box = ((Control)Member(form, "TechLogSyncDebugBox")).Text;
-            Assert.Equal("TECH LOG SYNC\r\nAircraft: D-ABCD (fleet 7)\r\nWorkspace: matched | Active defects: 3 | Managed in NORRIDOR: 2\r\nStatus: D2 failed: NORRIDOR variable is not recognised", box);
+            Assert.Equal("TECH LOG SYNC\r\nAircraft: D-ABCD (fleet 7)\r\nWorkspace: matched | Active defects: 3 | Managed in NORRIDOR: 2\r\nStatus: D2 failed: NORRIDOR variable is not recognised", form.Text("TechLogSyncDebugBox"));
 
-            Member(form, "aircraftCheckoutClient", new PortalClient(portal.Url, "wrong"));
-            await Sync(form);
-            Assert.Contains("Workspace: lookup failed | Active defects: — |", ((Control)Member(form, "TechLogSyncDebugBox")).Text);
+            form.Member("aircraftCheckoutClient", new PortalClient(portal.Url, "wrong"));
+            await Sync();
+            Assert.Contains("Workspace: lookup failed | Active defects: — |", form.Text("TechLogSyncDebugBox"));
         }
 
         [Theory]
@@ -134,26 +125,25 @@ namespace NORRIDOR.Velveno.Tests
         [InlineData("apu_gen-Minor", "")]
         public async Task A_defect_mapping_needs_a_catalogued_variable_and_a_severity(string mapping, string error)
         {
-            var form = Form(new PortalClient(portal.Url, "t"));
+            Form(new PortalClient(portal.Url, "t"));
             var entry = new AcarsInfo.TechLogEntry { Id = "D9", MEL = new AcarsInfo.TechLogEntry.MelItem { NORRIDOR_Malfunction = mapping } };
-            Assert.Equal(error == "", await (Task<bool>)Member(form, "ApplyAcarsTechLogAsync", new object[] { entry }));
-            Assert.Equal(error, Member(form, "_lastTechLogOperationError"));
+            Assert.Equal(error == "", await (Task<bool>)form.Member("ApplyAcarsTechLogAsync", new object[] { entry }));
+            Assert.Equal(error, form.Member("_lastTechLogOperationError"));
             Assert.Equal("/api/techlog {\"DefectId\":\"D9\",\"State\":" + (error == "" ? 1 : 2) + "}", portal.WaitFor(1).Single());
         }
 
         [Fact]
         public async Task Heartbeat_sends_registration_fleet_and_turnaround_and_starts_the_init_turnaround_once()
         {
-            var form = Form(new PortalClient(portal.Url, "t"));
-            await Sync(form);
-            var link = (OrchestrationLink)Member(form, "turnaroundStageCoordinator");
-            link.ResetSession("");
-            link.ObserveNorridorLine("addon=GROUND.HANDLING;;;;V1|STATE3|s1|5|BASE|TA-1|ARRIVAL|AUTO|DEBOARDING|None|D-ABCD|0\n");
-            Member(form, "_departureTurnaroundRequestedByInit", true);
-            Member(form, "_departureTurnaroundRequestedUtc", (DateTime?)DateTime.UtcNow);
-            Member(form, "UpdateTelemetryAsync", new object[0]);
+            Form(new PortalClient(portal.Url, "t"));
+            await Sync();
+            form.Send("addon=GROUND.HANDLING;;;;V1|STATE3|s1|5|BASE|TA-1|ARRIVAL|AUTO|DEBOARDING|None|D-ABCD|0");
+            Assert.True(form.Until(() => form.Field<OrchestrationLink>("turnaroundStageCoordinator").CurrentCycleId == "TA-1"));
+            form.Member("_departureTurnaroundRequestedByInit", true);
+            form.Member("_departureTurnaroundRequestedUtc", (DateTime?)DateTime.UtcNow);
+            form.Member("UpdateTelemetryAsync");
             portal.WaitFor(1);
-            Member(form, "UpdateTelemetryAsync", new object[0]);
+            form.Member("UpdateTelemetryAsync");
 
             var sent = portal.WaitFor(2).Select(r => JObject.Parse(r.Substring("/api/telemetry ".Length))).ToArray();
             Assert.Equal(("D-ABCD", 7, "TA-1", 5L, "AUTO"), ((string)sent[0]["Registration"], (int)sent[0]["FleetId"], (string)sent[0]["TurnaroundCycleId"], (long)sent[0]["TurnaroundRevision"], (string)sent[0]["TurnaroundMode"]));
@@ -164,9 +154,9 @@ namespace NORRIDOR.Velveno.Tests
         [Fact]
         public void Without_a_token_the_heartbeat_reports_portal_authorization_required_once()
         {
-            var form = Form(new PortalClient(portal.Url, ""));
-            Member(form, "UpdateTelemetryAsync", new object[0]);
-            Member(form, "UpdateTelemetryAsync", new object[0]);
+            Form(new PortalClient(portal.Url, ""));
+            form.Member("UpdateTelemetryAsync");
+            form.Member("UpdateTelemetryAsync");
             Assert.EndsWith("Turnaround telemetry idle: portal authorization required", Assert.Single(Log("Turnaround telemetry idle")));
         }
 

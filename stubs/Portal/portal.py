@@ -32,10 +32,17 @@ def reported_states():
 
 
 class Portal(BaseHTTPRequestHandler):
+    # HTTP/1.1 keeps the connection open as the program's client expects (Mono's client fails now
+    # and then reusing one an HTTP/1.0 server closed); an error answer closes it, as a refused
+    # POST's body is left unread.
+    protocol_version = "HTTP/1.1"
+
     def answer(self, status, body):
         payload = body.encode("utf-8")
         self.send_response(status)
         self.send_header("Content-Type", "application/json")
+        if status != 200:
+            self.send_header("Connection", "close")
         self.send_header("Content-Length", str(len(payload)))
         self.end_headers()
         self.wfile.write(payload)
