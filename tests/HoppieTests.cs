@@ -3,17 +3,14 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Configuration;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows.Forms;
 using MetroFramework;
 using MetroFramework.Controls;
 using NORRIDOR.Velveno.UI;
@@ -21,15 +18,19 @@ using Xunit;
 
 namespace NORRIDOR.Velveno.Tests
 {
-    // Tests that point the program's appSettings at their own listeners share this collection.
-    [Collection("AppSettings")]
-    public class HoppieTests : IDisposable
+    // Hoppie and the INIT DATA uplink through MainForm, with NORRIDOR a listener and one loopback
+    // server for Hoppie (its connect endpoint) and the portal (token TOKEN; api/flights/<n>).
+    [Collection("MainForm")]
+    public class HoppieTests : NorridorPeerTest
     {
+        private static readonly string[] Settings = { "HoppieUrl", "PortalUrl", "PortalToken" };
+        private readonly Dictionary<string, string> saved = Settings.ToDictionary(k => k, k => ConfigurationManager.AppSettings[k]);
         private readonly HttpListener server = new HttpListener();
         private readonly ConcurrentQueue<Dictionary<string, string>> hoppie = new ConcurrentQueue<Dictionary<string, string>>();
+        private readonly ConcurrentQueue<string> portal = new ConcurrentQueue<string>();
         private readonly ConcurrentDictionary<string, string> flights = new ConcurrentDictionary<string, string>();
         private readonly string folder = Path.Combine(Path.GetTempPath(), "hoppie-" + Guid.NewGuid().ToString("N"));
-        private string pollAnswer = "ok", portalAuthorization;
+        private string pollAnswer = "ok";
 
         public HoppieTests()
         {
@@ -52,27 +53,33 @@ namespace NORRIDOR.Velveno.Tests
             if (loaded != null) { loaded.AppSettings.Settings.Remove(key); loaded.AppSettings.Settings.Add(key, value); }
         }
 
-        public void Dispose() { server.Close(); Directory.Delete(folder, true); }
+        public override void Dispose()
+        {
+            base.Dispose();
+            server.Close();
+            foreach (var s in saved) Setting(s.Key, s.Value);
+            Directory.Delete(folder, true);
+        }
 
         private void Next(IAsyncResult result)
         {
             HttpListenerContext context;
             try { context = server.EndGetContext(result); server.BeginGetContext(Next, null); } catch (Exception) { return; }
-            string path = context.Request.Url.AbsolutePath, text;
-            if (path.StartsWith("/api/flights/"))
+            string path = context.Request.Url.AbsolutePath, body = new StreamReader(context.Request.InputStream).ReadToEnd(), text = "";
+            if (path.StartsWith("/api/"))
             {
-                portalAuthorization = context.Request.Headers["Authorization"];
-                context.Response.StatusCode = flights.TryGetValue(path.Substring(13), out text) ? 200 : 404;
+                if (context.Request.Headers["Authorization"] != "Bearer TOKEN") context.Response.StatusCode = 401;
+                else if (context.Request.HttpMethod == "POST") portal.Enqueue(path + " " + body);
+                else if (!flights.TryGetValue(path, out text)) context.Response.StatusCode = 404;
             }
             else
             {
-                var form = new StreamReader(context.Request.InputStream).ReadToEnd().Split('&').Select(p => p.Split('='))
-                    .ToDictionary(p => p[0], p => Uri.UnescapeDataString(p[1].Replace('+', ' ')));
+                var form = body.Split('&').Select(p => p.Split('=')).Where(p => p.Length == 2).ToDictionary(p => p[0], p => Uri.UnescapeDataString(p[1].Replace('+', ' ')));
                 hoppie.Enqueue(form);
                 text = form["logon"] != "SECRET" ? "error {illegal logon code}" : form["type"] == "poll" ? pollAnswer : form["type"] == "inforeq" ? "error {unknown type}" : "ok";
             }
-            var body = Encoding.UTF8.GetBytes(text ?? "");
-            context.Response.OutputStream.Write(body, 0, body.Length);
+            var bytes = Encoding.UTF8.GetBytes(text ?? "");
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();
         }
 
@@ -80,61 +87,28 @@ namespace NORRIDOR.Velveno.Tests
             "\",\"ete\":\"125\",\"orderedFuelKg\":9000,\"plannedFuelKg\":8500,\"zfwKg\":60000,\"taxiKg\":200,\"tripKg\":5000,\"captain\":\"J SMITH\",\"firstOfficer\":\"A JONES\"," +
             "\"route\":\"EDDF SULUS UZ29 EGLL\",\"winds\":\"FL350 270/45\",\"azf\":\"AZF\\n- FWT/008500\\n- TOW/000000\\n- OWT/068500\"}";
 
-        private static FieldInfo Field(object o, string name) => o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
-        private static object Get(object o, string name) => Field(o, name).GetValue(o);
-        private static object Call(object o, string name, params object[] args) => o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
-        private static MetroTile Tile(MainForm form, string name) => (MetroTile)Get(form, name);
-
-        // The program's awaits come back through this context, drained by Until (Mono's
-        // WindowsFormsSynchronizationContext posts to the first thread that ever made one).
-        private sealed class Loop : SynchronizationContext
-        {
-            private readonly ConcurrentQueue<Tuple<SendOrPostCallback, object>> posted = new ConcurrentQueue<Tuple<SendOrPostCallback, object>>();
-            public override void Post(SendOrPostCallback d, object state) => posted.Enqueue(Tuple.Create(d, state));
-            public void Drain() { while (posted.TryDequeue(out var p)) p.Item1(p.Item2); Application.DoEvents(); }
-        }
+        private object Call(string name, params object[] args) => form.Invoke((Func<object>)(() => typeof(MainForm).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args)));
+        private (string, MetroColorStyle) Tile(string name) => ((string, MetroColorStyle))form.Invoke((Func<object>)(() => (Box(name).Text, ((MetroTile)Box(name)).Style)));
 
         private static void Until(Func<bool> done)
         {
-            var clock = Stopwatch.StartNew();
-            while (!done() && clock.Elapsed < TimeSpan.FromSeconds(30)) { ((Loop)SynchronizationContext.Current).Drain(); Thread.Sleep(5); }
+            for (int i = 0; i < 600 && !done(); i++) Thread.Sleep(50);
             Assert.True(done());
         }
 
-        // A MainForm on an STA thread set up with airline NR/NRD, logon SECRET, the route folder
-        // and flight number 123.
-        private void OnForm(Action<MainForm> body)
+        // MainForm loaded with airline NR/NRD, logon SECRET, the route folder and flight number 123.
+        private void OpenFlight()
         {
-            Exception error = null;
-            var thread = new Thread(() =>
-            {
-                try
-                {
-                    using (var form = new MainForm())
-                    {
-                        SynchronizationContext.SetSynchronizationContext(new Loop());
-                        foreach (var box in new[] { ("ShortAirlineCodeBox", "NR"), ("LongAirlineCodeBox", "NRD"), ("AcarsLogonBox", "SECRET"), ("NORRIDORRouteFolderBox", folder) })
-                            ((Control)Get(form, box.Item1)).Text = box.Item2;
-                        Key(form, "41", "123");
-                        body(form);
-                    }
-                }
-                catch (Exception e) { error = e; }
-            });
-            thread.SetApartmentState(ApartmentState.STA); thread.Start(); thread.Join();
-            if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
+            Open();
+            form.Invoke((Action)(() => { foreach (var box in new[] { ("ShortAirlineCodeBox", "NR"), ("LongAirlineCodeBox", "NRD"), ("AcarsLogonBox", "SECRET"), ("NORRIDORRouteFolderBox", folder) }) Box(box.Item1).Text = box.Item2; }));
+            Keys("1", "2", "3", "41");
+            Expect("Qs78=+NR123_");
         }
 
-        private static void Key(MainForm form, string key, string scratchpad = "")
+        private void Connect()
         {
-            ((CduScratchpadState)Get(form, "cduScratchpad")).SetEntry(scratchpad);
-            Call(form, "ProcessCDUButton", (object)new[] { "", key });
-        }
-
-        private static void Connect(MainForm form)
-        {
-            Call(form, "HoppieConnection_Click", null, EventArgs.Empty);
-            Until(() => Tile(form, "HoppieConnection").Text == "NRD123 · CONNECTED");
+            Call("HoppieConnection_Click", null, EventArgs.Empty);
+            Until(() => Tile("HoppieConnection") == ("NRD123 · CONNECTED", MetroColorStyle.Green));
         }
 
         [Fact]
@@ -178,105 +152,96 @@ namespace NORRIDOR.Velveno.Tests
         [Fact]
         public void Hoppie_tile_connects_and_disconnects_under_the_flight_callsign()
         {
-            OnForm(form =>
-            {
-                var tile = Tile(form, "HoppieConnection");
-                Assert.Equal("NRD123 · DISCONNECTED", tile.Text);
-                Connect(form);
-                Assert.Equal(MetroColorStyle.Green, tile.Style);
-                Call(form, "HoppieConnection_Click", null, EventArgs.Empty);
-                Assert.Equal(("NRD123 · DISCONNECTED", MetroColorStyle.White), (tile.Text, tile.Style));
+            OpenFlight();
+            Assert.Equal(("NRD123 · DISCONNECTED", MetroColorStyle.White), Tile("HoppieConnection"));
+            Connect();
+            Call("HoppieConnection_Click", null, EventArgs.Empty);
+            Assert.Equal(("NRD123 · DISCONNECTED", MetroColorStyle.White), Tile("HoppieConnection"));
 
-                ((Control)Get(form, "AcarsLogonBox")).Text = "WRONG";
-                Call(form, "HoppieConnection_Click", null, EventArgs.Empty);
-                Until(() => tile.Text == "NRD123 · illegal logon code");
-                Assert.Equal(MetroColorStyle.Red, tile.Style);
-                Key(form, "41", "DELETE");
-                Assert.Equal("HOPPIE · illegal logon code", tile.Text);
-            });
+            form.Invoke((Action)(() => Box("AcarsLogonBox").Text = "WRONG"));
+            Call("HoppieConnection_Click", null, EventArgs.Empty);
+            Until(() => Tile("HoppieConnection") == ("NRD123 · illegal logon code", MetroColorStyle.Red));
+            Keys("DEL", "41");
+            Expect("Qs78=+____");
+            Assert.Equal("HOPPIE · illegal logon code", Text("HoppieConnection"));
         }
 
         [Fact]
         public void Init_data_uplinks_the_portal_flight_and_queues_an_azf_that_a_new_flight_number_cancels()
         {
             var std = DateTime.UtcNow.AddHours(2);
-            flights["123"] = Flight(std);
-            var norridor = new List<string>();
-            OnForm(form =>
-            {
-                Connect(form);
-                Field(form, "turnaroundStageCoordinator").SetValue(form, new OrchestrationLink(norridor.Add));
-                Key(form, "55");
-                Assert.Equal("UPLINKING DATA", ((CduScratchpadState)Get(form, "cduScratchpad")).Text);
-                Until(() => norridor.Any(l => l.Contains("|PROPOSE|")));
+            flights["/api/flights/123"] = Flight(std);
+            OpenFlight();
+            Send("Qs0=D-ANRD");
+            Connect();
+            Keys("55");
+            Expect("Qs89=+UPLINKING DATA");
+            foreach (var row in new[] { "Qs80=+EDDF_", "Qs82=+EGLL_", "Qs84=+9.0__", "Qs86=+0125_" }) Expect(row);
+            Assert.Contains("|4711|D-ANRD|EDDF|", Expect("addon=GROUND.COMPANIES;;;;1|PROPOSE|"));
+            Keys("50", "50", "53");
+            Expect("Qs78=+" + std.ToString("HHmm") + "_");
+            Expect("Qs78=+J_SMITH__________A_JONES");
 
-                var acars = (NORRIDOR.Velveno.Core.AcarsInfo)Get(form, "Acars");
-                Assert.Equal(("EDDF", "EGLL", "9.0__", "0125", std.ToString("HHmm"), "J SMITH", "A JONES"),
-                    (acars.Dept, acars.Dest, acars.FOB, acars.ETE, acars.STD, acars.Captain, acars.FirstOfficer));
-                Assert.Equal("EDDF SULUS UZ29 EGLL", File.ReadAllText(Path.Combine(folder, "EDDFEGLL.rte")).Trim());
-                Assert.All(new[] { "CrewUplinkTile", "RouteUplinkTile", "WindUplinkTile", "PlanUplinkTile" }, t => Assert.Equal(MetroColorStyle.Green, Tile(form, t).Style));
-                Assert.Equal("Bearer TOKEN", portalAuthorization);
-                Assert.Contains(hoppie, f => f["type"] == "telex" && f["to"] == "NRD" && f["packet"] == "REQUEST INIT DATA NRD123");
-                Assert.Equal(4711L, Get(form, "_activePortalFlightId"));
-                var azf = (CancellationTokenSource)Get(form, "_pendingAzf");
-                Assert.NotNull(azf);
+            Until(() => portal.Any(p => p.StartsWith("/api/flightstatus {\"Status\":\"Boarding\"") && p.Contains("\"FlightId\":4711")));
+            Assert.Equal("EDDF SULUS UZ29 EGLL", File.ReadAllText(Path.Combine(folder, "EDDFEGLL.rte")).Trim());
+            Assert.All(new[] { "CrewUplinkTile", "RouteUplinkTile", "WindUplinkTile", "PlanUplinkTile" }, t => Assert.Equal(MetroColorStyle.Green, Tile(t).Item2));
+            Assert.Contains(hoppie, f => f["type"] == "telex" && f["to"] == "NRD" && f["packet"] == "REQUEST INIT DATA NRD123");
+            var azf = Field<CancellationTokenSource>("_pendingAzf");
+            Assert.NotNull(azf);
 
-                Key(form, "41", "456");
-                Assert.True(azf.IsCancellationRequested);
-                Assert.Null(Get(form, "_pendingAzf"));
-            });
+            Keys("46", "4", "5", "6", "41");
+            Expect("Qs78=+NR456_");
+            Assert.True(azf.IsCancellationRequested);
+            Assert.Null(Field<CancellationTokenSource>("_pendingAzf"));
         }
 
         [Fact]
         public void Init_data_for_a_flight_the_portal_does_not_know_fails_and_schedules_nothing()
         {
-            OnForm(form =>
-            {
-                Connect(form);
-                Field(form, "turnaroundStageCoordinator").SetValue(form, new OrchestrationLink(l => { }));
-                Key(form, "55");
-                Until(() => Tile(form, "PlanUplinkTile").Text == "Plan --");
-                Assert.All(new[] { "CrewUplinkTile", "RouteUplinkTile", "WindUplinkTile" }, t => Assert.Equal(MetroColorStyle.Red, Tile(form, t).Style));
-                Assert.Equal("UPLINK FAILED", ((CduScratchpadState)Get(form, "cduScratchpad")).Text);
-                Assert.Null(Get(form, "_pendingAzf"));
-                Assert.Null(Get(form, "_activePortalFlightContext"));
-                Assert.Empty(Directory.GetFiles(folder));
-            });
+            OpenFlight();
+            Connect();
+            Keys("55");
+            Expect("Qs89=+UPLINK FAILED");
+            Assert.All(new[] { "CrewUplinkTile", "RouteUplinkTile", "WindUplinkTile", "PlanUplinkTile" }, t => Assert.Equal(MetroColorStyle.Red, Tile(t).Item2));
+            Assert.Null(Field<CancellationTokenSource>("_pendingAzf"));
+            Assert.Null(Field<object>("_activePortalFlightContext"));
+            Assert.Empty(Directory.GetFiles(folder));
+
+            // So does a portal address that is not absolute.
+            form.Invoke((Action)(() => Member("aircraftCheckoutClient").SetValue(form, new PortalClient("portal", "TOKEN"))));
+            Keys("55");
+            Expect("Qs89=+UPLINK FAILED");
         }
 
         [Fact]
         public void Route_tile_uplinks_only_the_route_part()
         {
-            flights["123"] = Flight(DateTime.UtcNow.AddHours(2));
-            OnForm(form =>
-            {
-                Connect(form);
-                Call(form, "RouteUplinkTile_Click", null, EventArgs.Empty);
-                Until(() => Tile(form, "RouteUplinkTile").Text == "Route OK");
-                Assert.True(File.Exists(Path.Combine(folder, "EDDFEGLL.rte")));
-                Assert.Contains(hoppie, f => f["packet"] == "REQUEST ROUTE DATA NRD123");
-                Assert.Equal("", ((NORRIDOR.Velveno.Core.AcarsInfo)Get(form, "Acars")).Captain);
-                Assert.Equal(("Crew Uplink", "Plan"), (Tile(form, "CrewUplinkTile").Text, Tile(form, "PlanUplinkTile").Text));
-            });
+            flights["/api/flights/123"] = Flight(DateTime.UtcNow.AddHours(2));
+            OpenFlight();
+            Connect();
+            Call("RouteUplinkTile_Click", null, EventArgs.Empty);
+            Expect("Qs80=+EDDF_");
+            Assert.Equal(("Route OK", "Crew Uplink", "Plan"), (Text("RouteUplinkTile"), Text("CrewUplinkTile"), Text("PlanUplinkTile")));
+            Assert.True(File.Exists(Path.Combine(folder, "EDDFEGLL.rte")));
+            Assert.Contains(hoppie, f => f["packet"] == "REQUEST ROUTE DATA NRD123");
+            Assert.Equal("", Field<NORRIDOR.Velveno.Core.AcarsInfo>("Acars").Captain);
         }
 
         [Fact]
         public void Azf_goes_out_25_minutes_before_std_with_the_ordered_fuel()
         {
             var std = DateTime.UtcNow.AddMinutes(25).AddSeconds(1);
-            OnForm(form =>
-            {
-                // A CDU time is the occurrence nearest to now.
-                Func<string, bool?> within = hhmm => { var args = new object[] { hhmm, null }; return (bool)Call(form, "TryConvertToDateTime", args) ? (bool)Call(form, "IsWithin25Minutes", args[1]) : (bool?)null; };
-                Assert.Equal(new bool?[] { null, true, false, false }, new[] { "2460", DateTime.UtcNow.AddMinutes(-30).ToString("HHmm"), DateTime.UtcNow.AddMinutes(-13 * 60).ToString("HHmm"), DateTime.UtcNow.AddMinutes(27).ToString("HHmm") }.Select(within));
+            OpenFlight();
+            // A CDU time is the occurrence nearest to now.
+            Func<string, bool?> within = hhmm => { var args = new object[] { hhmm, null }; return (bool)Call("TryConvertToDateTime", args) ? (bool)Call("IsWithin25Minutes", args[1]) : (bool?)null; };
+            Assert.Equal(new bool?[] { null, true, false, false }, new[] { "2460", DateTime.UtcNow.AddMinutes(-30).ToString("HHmm"), DateTime.UtcNow.AddMinutes(-13 * 60).ToString("HHmm"), DateTime.UtcNow.AddMinutes(27).ToString("HHmm") }.Select(within));
 
-                Connect(form);
-                Call(form, "ScheduleAzfMessage", Newtonsoft.Json.JsonConvert.DeserializeObject<PortalFlightContext>(Flight(std)));
-                Until(() => hoppie.Any(f => f["packet"].StartsWith("AZF")));
-                var sent = hoppie.Single(f => f["packet"].StartsWith("AZF"));
-                Assert.True(DateTime.UtcNow >= std.AddMinutes(-25));
-                Assert.Equal(("NRD123", "AZF\n- FWT/009000\n- TOW/068800\n- OWT/069000"), (sent["to"], sent["packet"]));
-            });
+            Connect();
+            Call("ScheduleAzfMessage", Newtonsoft.Json.JsonConvert.DeserializeObject<PortalFlightContext>(Flight(std)));
+            Until(() => hoppie.Any(f => f["packet"].StartsWith("AZF")));
+            var sent = hoppie.Single(f => f["packet"].StartsWith("AZF"));
+            Assert.True(DateTime.UtcNow >= std.AddMinutes(-25));
+            Assert.Equal(("NRD123", "AZF\n- FWT/009000\n- TOW/068800\n- OWT/069000"), (sent["to"], sent["packet"]));
         }
     }
 }

@@ -12,17 +12,20 @@ using NORRIDOR.Velveno.Core;
 using NORRIDOR.Velveno.UI;
 using Xunit;
 
+[assembly: NORRIDOR.Velveno.Tests.UiThreadFirst]
+
 namespace NORRIDOR.Velveno.Tests
 {
-    // Mono's WindowsFormsSynchronizationContext posts every await continuation to the first UI
-    // thread, so the forms of a test run share one UI thread that lives as long as the run.
+    // Mono's WindowsFormsSynchronizationContext posts every await continuation to the thread
+    // that first made a control, so the forms of a test run share one UI thread that lives as long
+    // as the run and is started before any test body runs (UiThreadFirst).
     internal static class UiThread
     {
         private static readonly Lazy<Control> invoker = new Lazy<Control>(() =>
         {
             var ready = new ManualResetEventSlim();
             Control control = null;
-            var thread = new Thread(() => { control = new Control(); control.CreateControl(); ready.Set(); Application.Run(); }) { IsBackground = true };
+            var thread = new Thread(() => { SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext()); control = new Control(); control.CreateControl(); ready.Set(); Application.Run(); }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             ready.Wait();
@@ -32,31 +35,40 @@ namespace NORRIDOR.Velveno.Tests
         internal static T Run<T>(Func<T> action) => (T)invoker.Value.Invoke(action);
     }
 
-    // The NORRIDOR link and the CDU INIT pages through MainForm, with a listener standing in for
-    // NORRIDOR: it sends CDU keys as "Qs75=<key>" and reads the rows VELVENO draws.
-    public class NorridorLinkTests : IDisposable
+    [AttributeUsage(AttributeTargets.Assembly)]
+    internal sealed class UiThreadFirstAttribute : Xunit.Sdk.BeforeAfterTestAttribute
+    {
+        public override void Before(MethodInfo methodUnderTest) => UiThread.Run(() => 0);
+    }
+
+    // MainForm on the shared UI thread with a listener standing in for NORRIDOR: it sends lines
+    // as NORRIDOR does (CDU keys as "Qs75=<key>") and takes the lines VELVENO sends. The ACARS
+    // state file is one for the test run, so these tests share a collection and start without it.
+    [CollectionDefinition("MainForm")]
+    public class MainFormCollection { }
+
+    public abstract class NorridorPeerTest : IDisposable
     {
         private static readonly string AcarsData = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "ACARSDATA.xml");
         private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly BlockingCollection<string> received = new BlockingCollection<string>();
-        private MainForm form;
-        private TcpClient peer;
+        protected MainForm form;
+        protected TcpClient peer;
 
-        public NorridorLinkTests()
+        protected NorridorPeerTest()
         {
             File.Delete(AcarsData);
             listener.Start();
-            Open();
         }
 
         // Shows MainForm with the port box set before load, and accepts its link.
-        private void Open()
+        protected void Open()
         {
             form = UiThread.Run(() => { var f = new MainForm(); ((Control)Member("ServerPort").GetValue(f)).Text = ((IPEndPoint)listener.LocalEndpoint).Port.ToString(); f.Show(); return f; });
             Accept();
         }
 
-        private void Accept()
+        protected void Accept()
         {
             var accept = listener.AcceptTcpClientAsync();
             Assert.True(accept.Wait(30000));
@@ -65,33 +77,40 @@ namespace NORRIDOR.Velveno.Tests
             new Thread(() => { try { string line; while ((line = reader.ReadLine()) != null) received.Add(line); } catch (IOException) { } catch (ObjectDisposedException) { } }) { IsBackground = true }.Start();
         }
 
-        private void Close()
+        protected void Close()
         {
-            form.Invoke((Action)form.Close);
-            peer.Close();
+            form?.Invoke((Action)form.Close);
+            peer?.Close();
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Close();
             listener.Stop();
             File.Delete(AcarsData);
         }
 
-        private static FieldInfo Member(string name) => typeof(MainForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
-        private Control Box(string name) => Field<Control>(name);
-        private T Field<T>(string name) => (T)form.Invoke((Func<object>)(() => Member(name).GetValue(form)));
-        private string Text(string name) => (string)form.Invoke((Func<object>)(() => Box(name).Text));
-        private void Send(string line) { var bytes = System.Text.Encoding.UTF8.GetBytes(line + "\n"); peer.GetStream().Write(bytes, 0, bytes.Length); }
-        private void Keys(params string[] keys) { foreach (var key in keys) Send("Qs75=" + key); }
+        protected static FieldInfo Member(string name) => typeof(MainForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+        protected Control Box(string name) => Field<Control>(name);
+        protected T Field<T>(string name) => (T)form.Invoke((Func<object>)(() => Member(name).GetValue(form)));
+        protected string Text(string name) => (string)form.Invoke((Func<object>)(() => Box(name).Text));
+        protected void Send(string line) { var bytes = System.Text.Encoding.UTF8.GetBytes(line + "\n"); peer.GetStream().Write(bytes, 0, bytes.Length); }
+        protected void Keys(params string[] keys) { foreach (var key in keys) Send("Qs75=" + key); }
 
         // Takes what VELVENO sent until a line starts with the text (its rows: "Qs<76+row>=<mode><text>").
-        private string Expect(string start)
+        protected string Expect(string start)
         {
             var seen = new List<string>();
             while (received.TryTake(out string line, 30000)) { seen.Add(line); if (line.StartsWith(start, StringComparison.Ordinal)) return line; }
             throw new Xunit.Sdk.XunitException("VELVENO did not send " + start + ", only:\n" + string.Join("\n", seen));
         }
+    }
+
+    // The NORRIDOR link and the CDU INIT pages through MainForm.
+    [Collection("MainForm")]
+    public class NorridorLinkTests : NorridorPeerTest
+    {
+        public NorridorLinkTests() => Open();
 
         private string FuelId() => Expect("addon=GROUND.HANDLING;;;;V1|EVENT|2|FUEL.PREPARE|").Split('|').Last();
 

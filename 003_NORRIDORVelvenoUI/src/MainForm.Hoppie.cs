@@ -86,7 +86,7 @@ namespace NORRIDOR.Velveno.UI
                 var request = await Hoppie.SendAsync("telex", HoppieAirline, "REQUEST " + (full ? "INIT" : scope.ToUpperInvariant()) + " DATA " + Hoppie.Callsign);
                 ShowHoppieState();
                 try { if (request.Ok && aircraftCheckoutClient != null) flight = await aircraftCheckoutClient.LookupFlightAsync(flightNumber); }
-                catch (Exception ex) when (ex is System.Net.Http.HttpRequestException || ex is TaskCanceledException || ex is Newtonsoft.Json.JsonException || ex is UriFormatException || ex is ArgumentException)
+                catch (Exception ex) when (ex is System.Net.Http.HttpRequestException || ex is TaskCanceledException || ex is Newtonsoft.Json.JsonException || ex is UriFormatException || ex is ArgumentException || ex is InvalidOperationException)
                 {
                     UiDiagnosticsLog.Write("Portal flight " + flightNumber, ex);
                 }
