@@ -12,6 +12,7 @@ using Xunit;
 
 namespace NORRIDOR.Velveno.Tests
 {
+    [Collection("MainForm")]
     public class GpsInterferenceTests : IDisposable
     {
         private static readonly string Root = new GpsInterferenceSettings().ResolveStanfordDataRoot();

@@ -6,23 +6,34 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using NORRIDOR.Velveno.Core;
 using NORRIDOR.Velveno.UI;
 using Xunit;
 
+[assembly: NORRIDOR.Velveno.Tests.UiThreadFirst]
+
 namespace NORRIDOR.Velveno.Tests
 {
-    // Mono's WindowsFormsSynchronizationContext posts every await continuation to the first UI
-    // thread, so the forms of a test run share one UI thread that lives as long as the run.
+    // Mono's WindowsFormsSynchronizationContext posts every await continuation to the thread
+    // that first made one, so the forms of a test run share one UI thread that lives as long as
+    // the run and is started before any test body runs (UiThreadFirst). Two Mono faults are kept
+    // off first: libgdiplus opens and closes an X connection as WinForms starts, and were it the
+    // X server's only client Xvfb would reset and refuse WinForms' own, so the run holds one; and
+    // the BeginInvoke queue, which runs newer entries first when it grows while wrapped, is grown
+    // from its ten entries before the loop runs.
     internal static class UiThread
     {
+        [DllImport("libX11")] private static extern IntPtr XOpenDisplay(IntPtr name);
+
         private static readonly Lazy<Control> invoker = new Lazy<Control>(() =>
         {
+            if (Environment.OSVersion.Platform == PlatformID.Unix) XOpenDisplay(IntPtr.Zero);
             var ready = new ManualResetEventSlim();
             Control control = null;
-            var thread = new Thread(() => { control = new Control(); control.CreateControl(); ready.Set(); Application.Run(); }) { IsBackground = true };
+            var thread = new Thread(() => { SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext()); control = new Control(); control.CreateControl(); for (int i = 0; i < 1000; i++) control.BeginInvoke((Action)(() => { })); ready.Set(); Application.Run(); }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             ready.Wait();
@@ -33,17 +44,33 @@ namespace NORRIDOR.Velveno.Tests
         internal static void Run(Action action) => invoker.Value.Invoke(action);
     }
 
+    [AttributeUsage(AttributeTargets.Assembly)]
+    internal sealed class UiThreadFirstAttribute : Xunit.Sdk.BeforeAfterTestAttribute
+    {
+        public override void Before(MethodInfo methodUnderTest) => UiThread.Run(() => 0);
+    }
+
+    // The ACARS state file and the appSettings are one for the test run, so the tests that open
+    // MainForm or point the settings at their servers share this collection (or run alone).
+    [CollectionDefinition("MainForm")]
+    public class MainFormCollection { }
+
     // MainForm shown on the UI thread with a listener on port 0 standing in for NORRIDOR (the port
-    // box is set before load): it reads the lines VELVENO sends and sends NORRIDOR's. Test classes
-    // open one or derive from it.
+    // box is set before load): it reads the lines VELVENO sends and sends NORRIDOR's. Each starts
+    // and ends without the ACARS state file. Test classes open one or derive from it.
     public class LinkedForm : IDisposable
     {
+        private static readonly string AcarsData = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "ACARSDATA.xml");
         private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly BlockingCollection<string> received = new BlockingCollection<string>();
         private MainForm form;
         private TcpClient peer;
 
-        public LinkedForm() => listener.Start();
+        public LinkedForm()
+        {
+            File.Delete(AcarsData);
+            listener.Start();
+        }
 
         // Shows MainForm with the port box set before load, and accepts its link.
         internal LinkedForm Open()
@@ -64,16 +91,17 @@ namespace NORRIDOR.Velveno.Tests
 
         internal void Close()
         {
-            UiThread.Run(form.Close);
+            if (form != null) UiThread.Run(form.Close);
             Drop();
         }
 
-        internal void Drop() => peer.Close();
+        internal void Drop() => peer?.Close();
 
         public virtual void Dispose()
         {
             Close();
             listener.Stop();
+            File.Delete(AcarsData);
         }
 
         // On the UI thread: a field's value (set first when a value is given), or what a method
@@ -110,21 +138,10 @@ namespace NORRIDOR.Velveno.Tests
 
     // The NORRIDOR link and the CDU INIT pages through MainForm: NORRIDOR sends CDU keys as
     // "Qs75=<key>" and reads the rows VELVENO draws.
+    [Collection("MainForm")]
     public class NorridorLinkTests : LinkedForm
     {
-        private static readonly string AcarsData = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "ACARSDATA.xml");
-
-        public NorridorLinkTests()
-        {
-            File.Delete(AcarsData);
-            Open();
-        }
-
-        public override void Dispose()
-        {
-            base.Dispose();
-            File.Delete(AcarsData);
-        }
+        public NorridorLinkTests() => Open();
 
         private string FuelId() => Expect("addon=GROUND.HANDLING;;;;V1|EVENT|2|FUEL.PREPARE|").Split('|').Last();
 
