@@ -90,10 +90,12 @@ namespace NORRIDOR.Velveno.Tests
             Assert.True(form.Until(() => (bool)form.Member("_norridorRegistrationReceived")));
         }
 
+        // The log is read shared for writing, as the program drops an entry it cannot write.
         private string[] Log(string title, int count = 0)
         {
-            for (int i = 0; i < 400 && File.ReadAllLines(log).Count(l => l.Contains(title)) < count; i++) Thread.Sleep(50);
-            return File.ReadAllLines(log).Where(l => l.Contains(title)).ToArray();
+            string[] Read() { using (var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))) return reader.ReadToEnd().Split(new[] { Environment.NewLine }, 0).Where(l => l.Contains(title)).ToArray(); }
+            for (int i = 0; i < 400 && Read().Length < count; i++) Thread.Sleep(50);
+            return Read();
         }
 
         private Task Sync() => (Task)form.Member("SyncTechLogAsync");
