@@ -111,6 +111,8 @@ namespace NORRIDOR.Velveno.UI
 
         // The extended pages (weather, messages, requests) are not part of this program, so a new
         // flight or INIT DATA has no page state of theirs to reset.
+        // The extended ACARS pages (weather, messages, ATC requests…) are not part of this program,
+        // so a new flight or INIT DATA has no page state of theirs to reset.
         private void ResetExtendedAcarsPages(bool initData)
         {
         }
