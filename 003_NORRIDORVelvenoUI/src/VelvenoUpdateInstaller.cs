@@ -47,7 +47,7 @@ namespace NORRIDOR.Velveno.UI
             try
             {
                 string work = Path.GetFullPath(args[1]); var request = Read(work);
-                if (!string.Equals(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\'), Path.Combine(work, "staged"), StringComparison.OrdinalIgnoreCase)) throw new IOException("Invalid helper location.");
+                if (!string.Equals(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/'), Path.Combine(work, "staged"), StringComparison.OrdinalIgnoreCase)) throw new IOException("Invalid helper location.");
                 // Waits up to two minutes only while the id and start time still match. An
                 // ArgumentException means the process has already exited.
                 try { using (var parent = Process.GetProcessById(request.Parent)) if (parent.StartTime.ToUniversalTime().ToString("O") == request.ParentStart && !parent.WaitForExit(120000)) throw new IOException("VELVENO did not close. Update cancelled."); } catch (ArgumentException) { }
