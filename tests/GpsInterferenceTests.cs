@@ -20,7 +20,6 @@ namespace NORRIDOR.Velveno.Tests
         private DateTime now = new DateTime(2024, 5, 10, 12, 0, 0, DateTimeKind.Utc);
         private readonly GpsInterferenceSettings settings = new GpsInterferenceSettings { IgnoreStanfordEventTimes = false };
         private readonly List<string> statuses = new List<string>();
-        private readonly List<string> payloads = new List<string>();
         private readonly List<GpsInterferenceMonitor> monitors = new List<GpsInterferenceMonitor>();
 
         public GpsInterferenceTests() { if (Directory.Exists(Root)) Directory.Delete(Root, true); }
@@ -50,7 +49,6 @@ namespace NORRIDOR.Velveno.Tests
         {
             var monitor = new GpsInterferenceMonitor(settings, () => now);
             var done = new ManualResetEventSlim();
-            monitor.Qs572Ready += (s, e) => payloads.Add(e.Payload);
             monitor.StatusChanged += (s, e) => { statuses.Add(e.Status); if (e.Status.Contains(": loaded") || e.Status.Contains(": no cached")) done.Set(); };
             monitors.Add(monitor);
             monitor.Start();
@@ -79,13 +77,19 @@ namespace NORRIDOR.Velveno.Tests
                 form.Send("Qs121=10.5;-20.25");
                 Assert.Equal("Qs572=" + GpsInterferenceMonitor.ClearQs572, form.Expect("Qs572="));
                 Until("GPS Interference: exited jamming zone");
+                // Re-entered, the link lost: switching off clears the zone, but that line is not sent.
+                form.Send(FormattableString.Invariant($"Qs121={centre.LatitudeDegrees};{centre.LongitudeDegrees}"));
+                form.Expect("Qs572=");
+                form.Drop();
+                form.Until(() => form.Text("NORRIDORStatusTile").StartsWith("Lost"));
                 UiThread.Run(() => toggle.Checked = false);
-                Assert.Equal("GPS Interference: disabled", form.Text("GpsInterferenceStatusTile"));
+                Until("GPS Interference: disabled");
+                Assert.EndsWith("Not sent Qs572=" + GpsInterferenceMonitor.ClearQs572 + ": NORRIDOR not connected", form.Text("GpsInterferenceDetailBox"));
             }
         }
 
         [Fact]
-        public void Entering_staying_and_leaving_send_the_payload_once_then_the_clearing_one_and_stopping_clears_too()
+        public void Staying_inside_or_outside_sends_nothing_and_a_stopped_monitor_is_off()
         {
             var centre = Heatmap(now);
             Write("spoofing/2024/05/10/events.json", "[]");
@@ -95,22 +99,16 @@ namespace NORRIDOR.Velveno.Tests
             Assert.False(Directory.Exists(Path.Combine(Root, "spoofing/2024/04")));
             var zone = monitor.Store.Snapshot().Single();
 
-            var entered = monitor.Evaluate(centre.LatitudeDegrees, centre.LongitudeDegrees);
-            Assert.Equal((zone.ToQs572(zone.DerivedRadiusNm.Value), "Jamming active"), (entered.Qs572Payload, Mapped(entered)));
+            monitor.Evaluate(centre.LatitudeDegrees, centre.LongitudeDegrees);
             var staying = monitor.Evaluate(centre.LatitudeDegrees, centre.LongitudeDegrees);
             Assert.Equal((false, "Jamming active"), (staying.HasPayload, Mapped(staying)));
             Assert.StartsWith("GPS Interference: active jamming", staying.Status);
-            var exited = monitor.Evaluate(40, 8);
-            Assert.Equal((GpsInterferenceMonitor.ClearQs572, "Monitoring — no interference"), (exited.Qs572Payload, Mapped(exited)));
+            monitor.Evaluate(40, 8);
             var outside = monitor.Evaluate(40, 8);
             Assert.Equal((false, "Monitoring — no interference"), (outside.HasPayload, Mapped(outside)));
             Assert.Contains("nearest " + zone.Name, outside.Status);
 
-            monitor.Evaluate(centre.LatitudeDegrees, centre.LongitudeDegrees);
-            payloads.Clear();
             monitor.Stop();
-            Assert.Equal(new[] { GpsInterferenceMonitor.ClearQs572 }, payloads);
-            Assert.Equal("GPS Interference: disabled", statuses.Last());
             var disabled = monitor.Evaluate(centre.LatitudeDegrees, centre.LongitudeDegrees);
             Assert.Equal((false, "Off"), (disabled.HasPayload, Mapped(disabled)));
         }

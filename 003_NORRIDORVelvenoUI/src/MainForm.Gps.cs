@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.IO;
 using NORRIDOR.Velveno.Core.Classes;
 using Syvalia.GroundServices;
 
@@ -20,7 +19,7 @@ namespace NORRIDOR.Velveno.UI
                 gpsInterferenceMonitor = new GpsInterferenceMonitor(gpsInterferenceSettings);
                 gpsInterferenceMonitor.Qs572Ready += (s, a) => SendQs572(a.Payload);
                 // Status comes from timer and NORRIDOR threads; the controls are set on the UI thread.
-                gpsInterferenceMonitor.StatusChanged += (s, a) => OnGpsUi(() => ShowGpsStatus(a.Status));
+                gpsInterferenceMonitor.StatusChanged += (s, a) => OnUiThread(() => ShowGpsStatus(a.Status));
                 GpsInterferenceIgnoreTimesToggle.CheckedChanged += (s, a) => gpsInterferenceSettings.IgnoreStanfordEventTimes = GpsInterferenceIgnoreTimesToggle.Checked;
             }
             gpsInterferenceSettings.IgnoreStanfordEventTimes = GpsInterferenceIgnoreTimesToggle.Checked;
@@ -41,19 +40,13 @@ namespace NORRIDOR.Velveno.UI
             gpsInterferenceMonitor?.Stop();
         }
 
+        // NorridorSocket drops a line while the link is down, so that line is recorded as not sent.
         private void SendQs572(string payload)
         {
             var line = "Qs572=" + payload;
-            try
-            {
-                NORRIDORSocket.SendMessage(line + "\n");
-                gpsInterferenceLastSent = "Sent " + line;
-            }
-            catch (IOException ex)
-            {
-                gpsInterferenceLastSent = "Not sent " + line + ": " + ex.Message;
-                UiDiagnosticsLog.Write("GPS interference", ex);
-            }
+            if (!NORRIDORSocket.IsConnected) { gpsInterferenceLastSent = "Not sent " + line + ": NORRIDOR not connected"; return; }
+            NORRIDORSocket.SendMessage(line + "\n");
+            gpsInterferenceLastSent = "Sent " + line;
         }
 
         private void ShowGpsStatus(string status)
@@ -66,13 +59,6 @@ namespace NORRIDOR.Velveno.UI
                     zone.Name, zone.Source, zone.Kind, zone.LatitudeDeg, zone.LongitudeDeg, gpsInterferenceMonitor.RadiusNm(zone),
                     zone.AffectedFlights, zone.StartUtc?.UtcDateTime, zone.EndUtc?.UtcDateTime))
                 + (gpsInterferenceLastSent.Length == 0 ? "" : Environment.NewLine + gpsInterferenceLastSent);
-        }
-
-        private void OnGpsUi(Action show)
-        {
-            if (!InvokeRequired) show();
-            // A window closed meanwhile drops the update.
-            else try { BeginInvoke(show); } catch (InvalidOperationException) { }
         }
     }
 }
