@@ -26,7 +26,7 @@
 //     ("000000000000000"), for which IsValidCell is false. A null string throws.
 //   * FromLatLng clamps latitude to [-90, 90] degrees (a pole falls in the last row
 //     on its side) and wraps longitude into [-180, 180). Non-finite coordinates give the
-//     invalid index 0. FromLatLng(c.ToLatLng(), c.Resolution) == c for every valid c.
+//     invalid index 0. FromLatLng(c.ToLatLng(), c.Resolution) gives c again for every valid c.
 using System;
 using System.Globalization;
 using H3.Model;
@@ -35,9 +35,9 @@ namespace H3
 {
     /// <summary>
     /// Cell of the stand-in latitude/longitude grid, encoded in 15 hex digits
-    /// (see the file header for the scheme). Compared by value.
+    /// (see the file header for the scheme).
     /// </summary>
-    public readonly struct H3Index : IEquatable<H3Index>
+    public readonly struct H3Index
     {
         internal const int MaxResolution = 15;
         private const ulong Mode = 0x8UL;
@@ -122,16 +122,6 @@ namespace H3
 
         /// <summary>Exactly 15 lower-case hex digits.</summary>
         public override string ToString() => _value.ToString("x15", CultureInfo.InvariantCulture);
-
-        public bool Equals(H3Index other) => _value == other._value;
-
-        public override bool Equals(object obj) => obj is H3Index other && Equals(other);
-
-        public override int GetHashCode() => _value.GetHashCode();
-
-        public static bool operator ==(H3Index left, H3Index right) => left._value == right._value;
-
-        public static bool operator !=(H3Index left, H3Index right) => left._value != right._value;
 
         /// <summary>Cell edges in radians: south &lt; north, west &lt; east, all within [-pi, pi].</summary>
         internal void GetBounds(out double south, out double north, out double west, out double east)

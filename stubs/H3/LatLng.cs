@@ -27,8 +27,5 @@ namespace H3.Model
 
         /// <summary>Longitude in degrees.</summary>
         public double LongitudeDegrees => Longitude * 180.0 / Math.PI;
-
-        public override string ToString() => "(" + LatitudeDegrees.ToString("R", System.Globalization.CultureInfo.InvariantCulture)
-            + ", " + LongitudeDegrees.ToString("R", System.Globalization.CultureInfo.InvariantCulture) + ")";
     }
 }

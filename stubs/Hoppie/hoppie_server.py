@@ -4,13 +4,12 @@ and runs (it is not the network's code). It keeps real messages per callsign in 
 
     python3 hoppie_server.py PORT LOGON [LOGON ...]
 
-Serves /acars/system/connect.html on 127.0.0.1:PORT (GET query or POST form) with the fields
-logon, from, to, type and packet. A logon code not given on the command line gets
+Serves /acars/system/connect.html on 127.0.0.1:PORT (POST form) with the fields logon, from,
+to, type and packet. A logon code not given on the command line gets
 "error {illegal logon code}". Types:
-  ping                    marks 'from' online; with a packet of callsigns answers those online
-  telex, cpdlc, progress  stores the packet for the 'to' callsign -> "ok"
-  poll                    returns and removes the messages for 'from': "ok {FROM type {packet}} ..."
-  peek                    as poll, but keeps them
+  ping   -> "ok"
+  telex  stores the packet for the 'to' callsign -> "ok"
+  poll   returns and removes the messages for 'from': "ok {FROM type {packet}} ..."
 Every request and its answer is printed on stdout.
 """
 import sys
@@ -23,7 +22,6 @@ PATH = "/acars/system/connect.html"
 lock = threading.Lock()
 logons = set()
 mailboxes = {}  # callsign -> [(from, type, packet)]
-online = {}     # callsign -> time of its last request
 
 
 def answer(fields):
@@ -34,19 +32,16 @@ def answer(fields):
     if not sender:
         return "error {missing from}"
     with lock:
-        online[sender] = time.time()
         if kind == "ping":
-            asked = packet.upper().split()
-            return "ok {" + " ".join(c for c in asked if time.time() - online.get(c, 0) < 300) + "}" if asked else "ok"
-        if kind in ("telex", "cpdlc", "progress"):
+            return "ok"
+        if kind == "telex":
             if not to:
                 return "error {missing to}"
             mailboxes.setdefault(to, []).append((sender, kind, packet))
             return "ok"
-        if kind in ("poll", "peek"):
+        if kind == "poll":
             waiting = mailboxes.get(sender, [])
-            if kind == "poll":
-                mailboxes[sender] = []
+            mailboxes[sender] = []
             return ("ok " + " ".join("{%s %s {%s}}" % m for m in waiting)).strip()
     return "error {unknown type %s}" % kind
 
@@ -66,9 +61,6 @@ class Handler(BaseHTTPRequestHandler):
         self.send_header("Content-Length", str(len(body)))
         self.end_headers()
         self.wfile.write(body)
-
-    def do_GET(self):
-        self.reply(urlsplit(self.path).query)
 
     def do_POST(self):
         self.reply(self.rfile.read(int(self.headers.get("Content-Length", 0))).decode("utf-8"))

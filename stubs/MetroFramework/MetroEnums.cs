@@ -7,20 +7,10 @@ namespace MetroFramework;
 public enum MetroColorStyle
 {
     Default,
-    Black,
     White,
-    Silver,
-    Blue,
     Green,
-    Lime,
-    Teal,
     Orange,
-    Brown,
-    Pink,
-    Magenta,
-    Purple,
     Red,
-    Yellow,
 }
 
 /// <summary>Light or dark colour scheme. Default on a control means "same as the MetroForm it sits on".</summary>

@@ -25,20 +25,11 @@ internal static class MetroPalette
 
     public static Color Accent(MetroColorStyle style) => style switch
     {
-        MetroColorStyle.Black => Color.FromArgb(0, 0, 0),
         MetroColorStyle.White => Color.FromArgb(255, 255, 255),
-        MetroColorStyle.Silver => Color.FromArgb(190, 190, 190),
         MetroColorStyle.Green => Color.FromArgb(46, 160, 67),
-        MetroColorStyle.Lime => Color.FromArgb(140, 195, 10),
-        MetroColorStyle.Teal => Color.FromArgb(0, 150, 136),
         MetroColorStyle.Orange => Color.FromArgb(240, 130, 0),
-        MetroColorStyle.Brown => Color.FromArgb(140, 90, 50),
-        MetroColorStyle.Pink => Color.FromArgb(230, 100, 170),
-        MetroColorStyle.Magenta => Color.FromArgb(200, 0, 150),
-        MetroColorStyle.Purple => Color.FromArgb(120, 60, 180),
         MetroColorStyle.Red => Color.FromArgb(210, 40, 40),
-        MetroColorStyle.Yellow => Color.FromArgb(240, 200, 0),
-        _ => Color.FromArgb(0, 122, 204), // Default and Blue
+        _ => Color.FromArgb(0, 122, 204), // Default
     };
 
     public static Color Back(MetroThemeStyle theme) => theme == MetroThemeStyle.Dark ? DarkBack : LightBack;
