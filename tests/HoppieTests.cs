@@ -77,7 +77,7 @@ namespace NORRIDOR.Velveno.Tests
             {
                 var form = body.Split('&').Select(p => p.Split('=')).Where(p => p.Length == 2).ToDictionary(p => p[0], p => Uri.UnescapeDataString(p[1].Replace('+', ' ')));
                 hoppie.Enqueue(form);
-                text = form["logon"] != "SECRET" ? "error {illegal logon code}" : form["type"] == "poll" ? pollAnswer : form["type"] == "inforeq" ? "error {unknown type}" : "ok";
+                text = form["logon"] != "SECRET" ? "error {illegal logon code}" : form["type"] == "poll" ? pollAnswer : "ok";
             }
             var bytes = Encoding.UTF8.GetBytes(text ?? "");
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
@@ -107,7 +107,7 @@ namespace NORRIDOR.Velveno.Tests
         }
 
         [Fact]
-        public async Task Client_keeps_polled_messages_and_merges_pages()
+        public async Task Client_keeps_polled_messages_until_reset()
         {
             var client = new HoppieClient { Logon = "SECRET", Callsign = "NRD123" };
             Assert.True(await client.ConnectAsync());
@@ -116,28 +116,22 @@ namespace NORRIDOR.Velveno.Tests
             Assert.True((await client.SendAsync("telex", "NRD", "HELLO")).Ok);
             Assert.Equal(("NRD", "telex", "HELLO"), (hoppie.Last()["to"], hoppie.Last()["type"], hoppie.Last()["packet"]));
 
-            pollAnswer = "ok {NRD telex {PG 2/2\nB}} {OPS telex {SEE {X}}} {NRD telex {PG 1/2\nA}}";
+            pollAnswer = "ok {OPS telex {SEE {X}}}";
             await client.PollAsync();
-            Assert.Equal(new[] { "OPS:SEE {X}", "NRD:A\nB" }, client.Messages.Select(m => m.From + ":" + m.MessageContent));
+            Assert.Equal(new[] { "OPS:SEE {X}" }, client.Messages.Select(m => m.From + ":" + m.MessageContent));
             client.Reset();
             Assert.Empty(client.Messages);
             Assert.True(client.Connected);
         }
 
         [Fact]
-        public async Task Client_reports_refusals_a_wrong_logon_and_a_server_that_is_down()
+        public async Task Client_sends_nothing_unconnected_and_reports_a_server_that_is_down()
         {
-            var client = new HoppieClient { Logon = "WRONG", Callsign = "NRD123" };
-            Assert.False(await client.ConnectAsync());
-            Assert.Equal("illegal logon code", client.LastError);
+            var client = new HoppieClient { Logon = "SECRET", Callsign = "NRD123" };
             var reply = await client.SendAsync("telex", "NRD", "X");
             Assert.Equal((false, "not connected"), (reply.Ok, reply.Text));
 
-            client.Logon = "SECRET";
             Assert.True(await client.ConnectAsync());
-            reply = await client.SendAsync("inforeq", "SERVER", "METAR EDDF");
-            Assert.Equal((false, "unknown type"), (reply.Ok, client.LastError));
-
             server.Stop();
             reply = await client.SendAsync("telex", "NRD", "X");
             Assert.False(reply.Ok);

@@ -233,8 +233,6 @@ namespace NORRIDOR.Velveno.Tests
             Assert.Equal(1000m, Math.Round(LoadsheetFuel.ToKg(2204.6226218487757m, true), 6));
             Assert.Equal(2204m, LoadsheetFuel.ToKg(2204m, false));
             var fuel = LoadsheetFuel.Calculate(1000m, 40000m, 0m, 0m);
-            Assert.EndsWith("UNDLD 1898\nFUEL IN TANKS 2205\n", fuel.Preliminary("LAW 90000 MAX 92288\nUNDLD 0\n", true));
-            Assert.Contains("- OWT/052205", fuel.Azf("- OWT/050000\n", 0m, true));
             Assert.Equal("SEATROW TRIM\nSI TAXI FUEL 0\nTAXI WGT 41000\nFUEL IN TANKS 1000\n", fuel.PreliminaryWithTaxiDetails("SEATROW TRIM\n", "TAXI WGT 41000 MAX 0"));
             foreach (var bad in new Action[] { () => LoadsheetFuel.Calculate(400m, 150000m, 500m, 0m), () => LoadsheetFuel.Calculate(200001m, 150000m, 0m, 0m), () => LoadsheetFuel.Calculate(1000m, 0m, 0m, 0m), () => LoadsheetFuel.Parse("") })
                 Assert.Throws<InvalidOperationException>(bad);

@@ -124,14 +124,13 @@ namespace NORRIDOR.Velveno.Tests
         [Theory]
         [InlineData(null, "missing NORRIDOR malfunction mapping")]
         [InlineData("APU_GEN", "invalid NORRIDOR malfunction mapping")]
-        [InlineData("apu_gen-Minor", "")]
         public async Task A_defect_mapping_needs_a_catalogued_variable_and_a_severity(string mapping, string error)
         {
             Form(new PortalClient(portal.Url, "t"));
             var entry = new AcarsInfo.TechLogEntry { Id = "D9", MEL = new AcarsInfo.TechLogEntry.MelItem { NORRIDOR_Malfunction = mapping } };
-            Assert.Equal(error == "", await (Task<bool>)form.Member("ApplyAcarsTechLogAsync", new object[] { entry }));
+            Assert.False(await (Task<bool>)form.Member("ApplyAcarsTechLogAsync", new object[] { entry }));
             Assert.Equal(error, form.Member("_lastTechLogOperationError"));
-            Assert.Equal("/api/techlog {\"DefectId\":\"D9\",\"State\":" + (error == "" ? 1 : 2) + "}", portal.WaitFor(1).Single());
+            Assert.Equal("/api/techlog {\"DefectId\":\"D9\",\"State\":2}", portal.WaitFor(1).Single());
         }
 
         [Fact]

@@ -109,8 +109,6 @@ namespace NORRIDOR.Velveno.UI
             else if (key == "53" && page == VelvenoPage.PreviousFlight1) DrawPreviousFlight(3);
         }
 
-        // The extended pages (weather, messages, requests) are not part of this program, so a new
-        // flight or INIT DATA has no page state of theirs to reset.
         // The extended ACARS pages (weather, messages, ATC requests…) are not part of this program,
         // so a new flight or INIT DATA has no page state of theirs to reset.
         private void ResetExtendedAcarsPages(bool initData)

@@ -24,7 +24,7 @@ namespace NORRIDOR.Velveno.UI
     /// A GET answered 404 gives null. The reports are queued and sent one at a time in the order
     /// they were queued; a report that fails is logged and dropped.
     /// </summary>
-    internal sealed partial class PortalClient
+    internal sealed class PortalClient
     {
         private readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         private readonly object gate = new object();
@@ -83,6 +83,13 @@ namespace NORRIDOR.Velveno.UI
 
         public async Task<List<PortalDefect>> GetActiveDefectsAsync(string registration) =>
             await GetJsonAsync<List<PortalDefect>>("api/defects/" + Uri.EscapeDataString(registration.Trim())).ConfigureAwait(false) ?? new List<PortalDefect>();
+
+        /// <summary>
+        /// GET api/flights/{flight number}: the company data the INIT DATA uplink applies. Null when
+        /// the portal does not know the flight (404); other failures throw.
+        /// </summary>
+        internal Task<PortalFlightContext> LookupFlightAsync(string flightNumber) =>
+            GetJsonAsync<PortalFlightContext>("api/flights/" + Uri.EscapeDataString(flightNumber));
 
         private async Task<T> GetJsonAsync<T>(string path) where T : class
         {
