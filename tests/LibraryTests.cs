@@ -89,9 +89,9 @@ namespace NORRIDOR.Velveno.Tests
         [Fact]
         public void Paged_messages_merge_in_page_order_after_the_unpaged_ones()
         {
-            var messages = new List<AcarsMessages> { Msg("OPS", "OLD", "PG 2/2\nCONTINUED"), Msg("DISP", "OLD", "WX EDDF 1420Z"), null, Msg("OPS", "NEW", "pg 1 / 2\r\n\r\nFIRST PAGE"), Msg("X", "NEW", null) };
+            var messages = new List<AcarsMessages> { Msg("OPS", "OLD", "PG 2/2\nCONTINUED"), Msg("DISP", "OLD", "WX EDDF 1420Z"), null, Msg("OPS", "NEW", "pg 1 / 2\r\n\r\nFIRST PAGE"), Msg("X", "NEW", null), Msg("OPS", "OLD", "PG 3/3\rTHIRD\rPAGE") };
             AcarsHelper.MergePagedMessagesInPlace(messages);
-            Assert.Equal(new[] { "WX EDDF 1420Z", "FIRST PAGE\nCONTINUED" }, messages.Select(m => m.MessageContent));
+            Assert.Equal(new[] { "WX EDDF 1420Z", "FIRST PAGE\nCONTINUED\nTHIRD\nPAGE" }, messages.Select(m => m.MessageContent));
             Assert.Equal(("OPS", "NEW"), (messages[1].From, messages[1].ReadState));
             AcarsHelper.MergePagedMessagesInPlace(null);
         }
@@ -113,7 +113,7 @@ namespace NORRIDOR.Velveno.Tests
         private static string Cache()
         {
             string root = TempDir();
-            Write(root, "spoofing/2024/05/14/events.json", "{\"events\":[" +
+            Write(root, "spoofing/2024/05/14/events.json", "{\"events\":[\"n/a\"," +
                 "{\"eventId\":\"7\",\"latitude\":34.5,\"longitude\":33.0,\"numFltAffected\":12,\"startTime\":\"2024-05-14T06:00:00Z\",\"endTime\":\"2024-05-14T09:00:00Z\"}," +
                 "{\"eventId\":\"8\",\"latitude\":34.5,\"longitude\":33.0,\"numFltAffected\":4}," +
                 "{\"eventId\":\"9\",\"latitude\":34.5,\"longitude\":33.0,\"numFltAffected\":9,\"startTime\":1715680000,\"endTime\":1715670000}," +

@@ -51,7 +51,7 @@ namespace NORRIDOR.Velveno.Core
 
                 string mergedBody = string.Join("\n", pagesMap.Select(p =>
                 {
-                    var lines = p.msg.MessageContent.Split('\n').ToList();
+                    var lines = p.msg.MessageContent.Replace("\r\n", "\n").Replace("\r", "\n").Split('\n').ToList();
 
                     // Removes the "PG n/m" header and the blank lines after it, so only the page
                     // text is joined.

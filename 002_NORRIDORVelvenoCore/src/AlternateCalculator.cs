@@ -15,7 +15,7 @@ namespace NORRIDOR.Velveno.Core
         /// </summary>
         public bool LoadData()
         {
-            StreamReader rd = new StreamReader("Resources\\alternates.db");
+            using StreamReader rd = new StreamReader("Resources\\alternates.db");
             string line;
             while( (line = rd.ReadLine()) != null)
             {

@@ -30,6 +30,6 @@ namespace NORRIDOR.Velveno.UI
         /// <summary>
         /// Pound weights are divided by 2.2, e.g. "440.0" gives "200"; Tow must parse as a number.
         /// </summary>
-        public string LocalTow => Units=="LB" ? (double.Parse(Tow,CultureInfo.InvariantCulture)/2.2).ToString(CultureInfo.InvariantCulture) : Tow;
+        public string LocalTow => Units=="LB" ? Math.Round(double.Parse(Tow,CultureInfo.InvariantCulture)/2.2,0).ToString(CultureInfo.InvariantCulture) : Tow;
     }
 }

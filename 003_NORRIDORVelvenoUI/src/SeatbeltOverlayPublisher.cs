@@ -36,7 +36,7 @@ namespace NORRIDOR.Velveno.UI
             lock (gate)
             {
                 if (team == teamId && account == identity) return;
-                ResetLocked(); team = teamId; account = identity;
+                if (!disposed) ResetLocked(); team = teamId; account = identity;
             }
         }
         public void Reset()

@@ -439,7 +439,8 @@ namespace NORRIDOR.Velveno.UI
                 selectedPortalAircraft = sync.SelectedAircraft;
                 explicitPortalFleetId = selectedPortalAircraft.FleetId;
                 checkedOutRegistration = selectedPortalAircraft.Registration ?? "";
-                checkoutExpiresUtc = selectedPortalAircraft.ExpiresUtc;
+                checkoutExpiresUtc = string.Equals(selectedPortalAircraft.Ownership, "Global",
+                    StringComparison.OrdinalIgnoreCase) ? selectedPortalAircraft.ExpiresUtc : null;
                 hasActivePortalCheckout = IsActivePortalCheckout(selectedPortalAircraft);
                 var situation = await runtime.LoadDownloadedSituationAsync(sync.Files,
                     UpdateSituationProgress);

@@ -69,7 +69,7 @@ namespace NORRIDOR.Velveno.UI
                             // Startup succeeds only if startup-ok holds this token within 90
                             // seconds. If the process exits first, the update counts as failed.
                             while (watch.Elapsed < TimeSpan.FromSeconds(90) && !started.HasExited)
-                            { string ok = Path.Combine(work, "startup-ok"); if (File.Exists(ok) && File.ReadAllText(ok) == request.Token) return; Thread.Sleep(250); }
+                            { string ok = Path.Combine(work, "startup-ok"); try { if (File.Exists(ok) && File.ReadAllText(ok) == request.Token) return; } catch (IOException) { } Thread.Sleep(250); }
                             if (!started.HasExited) { started.Kill(); started.WaitForExit(10000); }
                             throw new IOException("Updated VELVENO failed its startup check. The previous files have been restored; restart VELVENO manually.");
                         }

@@ -153,7 +153,7 @@ namespace NORRIDOR.Velveno.Core.Classes
             IReadOnlyDictionary<string, GpsSpoofingDetail> spoofingDetails,
             List<GpsInterferenceZone> zones)
         {
-            var affectedCount = token["numFltAffected"];
+            var affectedCount = (token as JObject)?["numFltAffected"];
             // Only integer counts from 5 up to int.MaxValue pass, so the later int cast cannot
             // overflow.
             if (affectedCount == null || affectedCount.Type != JTokenType.Integer) return;

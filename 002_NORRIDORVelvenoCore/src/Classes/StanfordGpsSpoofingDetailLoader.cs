@@ -127,8 +127,8 @@ namespace NORRIDOR.Velveno.Core.Classes
         /// </summary>
         private static void TryAddSample(JToken item, List<GpsSpoofingSample> samples)
         {
-            var before = item["beforeSpoofing"];
-            var spoofed = item["spoofedInto"];
+            var before = (item as JObject)?["beforeSpoofing"];
+            var spoofed = (item as JObject)?["spoofedInto"];
             if (before == null || spoofed == null) return;
 
             GpsInterferencePoint b;
