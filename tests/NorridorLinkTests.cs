@@ -239,7 +239,6 @@ namespace NORRIDOR.Velveno.Tests
         [Fact]
         public void Page_keys_open_the_ACARS_menu_INIT_2_crew_and_previous_flight_pages()
         {
-            UiThread.Run(() => Field<AcarsInfo>("Acars").PreviousFlightReport.Add("FLIGHT=XY12"));
             Keys("46");
             Expect("Qs76=+ACARS_MENU");
             Keys("41", "50");
@@ -249,7 +248,7 @@ namespace NORRIDOR.Velveno.Tests
             Expect("Qs76=+ACARS_CREW");
             Expect("Qs77=-CAPT");
             Keys("46", "54");
-            Expect("Qs78=+XY12_");
+            Expect("Qs78=+-----");
             Expect("Qs80=+-----");
             Keys("50", "46");
             Expect("Qs76=+ACARS_PREV_FLT_______2/2");

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 
 namespace NORRIDOR.Velveno.Core
 {
@@ -20,11 +19,6 @@ namespace NORRIDOR.Velveno.Core
         public String Captain = "";
         public String FirstOfficer = "";
         public String UserName = "";
-        /// <summary>
-        /// The previous flight's final report fields as "KEY=value", shown on the PREVIOUS FLIGHT
-        /// pages; a new flight keeps them.
-        /// </summary>
-        public List<String> PreviousFlightReport = new List<String>();
 
         public AcarsInfo()
         {

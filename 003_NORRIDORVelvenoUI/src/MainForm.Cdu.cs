@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Xml.Serialization;
 using NORRIDOR.Velveno.Core;
 
@@ -88,13 +86,12 @@ namespace NORRIDOR.Velveno.UI
 
         private void OpenPreviousFlight() => DrawPreviousFlight(1);
 
-        // Page 1 flight, 2 times and fuel, 3 crew, over the previous flight's final report kept in
-        // the ACARS state; without one the layout shows its blank values.
+        // Page 1 flight, 2 times and fuel, 3 crew. No final report of the previous flight reaches
+        // this program, so the layout shows its blank values.
         private void DrawPreviousFlight(int page)
         {
             AcarsMenuActive = true;
-            var report = new FinalReportSnapshot { Fields = Acars.PreviousFlightReport.Select(f => f.Split(new[] { '=' }, 2)).Select(p => new KeyValuePair<string, string>(p[0], p.Length > 1 ? p[1] : "")).ToList() };
-            DrawPage((VelvenoPage)((int)VelvenoPage.PreviousFlight1 + page - 1), Row("ACARS PREV FLT", page == 3 ? "CREW" : page + "/2"), PreviousFlightLayout.Lines(report, page, UnitsOfMeasure == "LB"));
+            DrawPage((VelvenoPage)((int)VelvenoPage.PreviousFlight1 + page - 1), Row("ACARS PREV FLT", page == 3 ? "CREW" : page + "/2"), PreviousFlightLayout.Lines(new FinalReportSnapshot(), page, UnitsOfMeasure == "LB"));
         }
 
         // Keys of the pages other than INIT 1/2: L6 returns (from the previous flight's crew page to
