@@ -17,7 +17,7 @@ namespace NORRIDOR.Velveno.Core
 
             var pgRegex = new System.Text.RegularExpressions.Regex(@"^PG\s*(\d+)\s*/\s*(\d+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
-            var pagesMap = new List<(int index, int total, AcarsMessages msg)>();
+            var pages = new List<(int index, int total, AcarsMessages msg)>();
             var others = new List<AcarsMessages>();
 
             foreach (var msg in messages)
@@ -34,7 +34,7 @@ namespace NORRIDOR.Velveno.Core
                     // A page number too large for int parses as 0 and sorts first.
                     int.TryParse(match.Groups[1].Value, out int idx);
                     int.TryParse(match.Groups[2].Value, out int tot);
-                    pagesMap.Add((idx, tot, msg));
+                    pages.Add((idx, tot, msg));
                 }
                 else
                 {
@@ -43,13 +43,13 @@ namespace NORRIDOR.Velveno.Core
                 }
             }
 
-            if (pagesMap.Any())
+            if (pages.Any())
             {
                 // All paged messages merge into one whatever their totals, ordered by page number,
                 // so "PG 2/3" follows "PG 1/3".
-                pagesMap.Sort((a, b) => a.index.CompareTo(b.index));
+                pages.Sort((a, b) => a.index.CompareTo(b.index));
 
-                string mergedBody = string.Join("\n", pagesMap.Select(p =>
+                string mergedBody = string.Join("\n", pages.Select(p =>
                 {
                     var lines = p.msg.MessageContent.Replace("\r\n", "\n").Replace("\r", "\n").Split('\n').ToList();
 
@@ -66,8 +66,8 @@ namespace NORRIDOR.Velveno.Core
 
                 var mergedMsg = new AcarsMessages
                 {
-                    From = pagesMap.First().msg.From,
-                    ReadState = pagesMap.Any(p => p.msg.ReadState.Equals("NEW", StringComparison.OrdinalIgnoreCase)) ? "NEW" : pagesMap.First().msg.ReadState,
+                    From = pages.First().msg.From,
+                    ReadState = pages.Any(p => p.msg.ReadState.Equals("NEW", StringComparison.OrdinalIgnoreCase)) ? "NEW" : pages.First().msg.ReadState,
                     MessageContent = mergedBody.TrimEnd()
                 };
 

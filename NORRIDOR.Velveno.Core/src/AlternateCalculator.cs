@@ -22,8 +22,7 @@ namespace NORRIDOR.Velveno.Core
                 string[] splits = line.Split(';');
                 AltnAirport alt = new AltnAirport();
                 alt.DestAirport = splits[0];
-                string[] altns = splits[1].Split(',');
-                alt.Alternates = altns;
+                alt.Alternates = splits[1].Split(',');
                 AltnList.Add(alt);
             }
             return true;

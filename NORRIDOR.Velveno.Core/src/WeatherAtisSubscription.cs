@@ -142,8 +142,8 @@ namespace NORRIDOR.Velveno.Core
                     if (!IsCurrent(generation) || cancellation.IsCancellationRequested) return;
                     if (!result.Good)
                     {
-                        Action<string> failed = this.log;
-                        if (failed != null) failed("ATIS update failed: " + result.Summary);
+                        Action<string> write = this.log;
+                        if (write != null) write("ATIS update failed: " + result.Summary);
                         return;
                     }
                     string key = Key(request);
@@ -163,8 +163,8 @@ namespace NORRIDOR.Velveno.Core
             }
             catch (Exception e)
             {
-                Action<string> failed = this.log;
-                if (failed != null) failed("ATIS update failed: " + e.GetType().Name);
+                Action<string> write = this.log;
+                if (write != null) write("ATIS update failed: " + e.GetType().Name);
             }
             finally
             {

@@ -133,13 +133,13 @@ namespace H3
             cell >>= UnusedBits(res);
             var row = (long)(cell >> colBits);
             var col = (long)(cell & ((1UL << colBits) - 1));
-            var rows = (double)(1L << rowBits);
-            var cols = (double)(1L << colBits);
+            var rows = 1L << rowBits;
+            var cols = 1L << colBits;
 
             south = -Math.PI / 2 + Math.PI * row / rows;
-            north = row + 1 == (long)rows ? Math.PI / 2 : -Math.PI / 2 + Math.PI * (row + 1) / rows;
+            north = row + 1 == rows ? Math.PI / 2 : -Math.PI / 2 + Math.PI * (row + 1) / rows;
             west = -Math.PI + 2 * Math.PI * col / cols;
-            east = col + 1 == (long)cols ? Math.PI : -Math.PI + 2 * Math.PI * (col + 1) / cols;
+            east = col + 1 == cols ? Math.PI : -Math.PI + 2 * Math.PI * (col + 1) / cols;
         }
 
         private static void Split(int resolution, out int rowBits, out int colBits)

@@ -126,18 +126,18 @@ namespace NORRIDOR.Velveno.Core.Classes
         /// </summary>
         public string ToQs572(double radiusNm)
         {
-            double signalDeg = DegToRad(LatitudeDeg);
-            double signalLonDeg = DegToRad(LongitudeDeg);
+            double signalLatRad = DegToRad(LatitudeDeg);
+            double signalLonRad = DegToRad(LongitudeDeg);
             // Negative radii clamp to zero, then round half away from zero, e.g. 79.5 becomes 80.
             double sourceRadius = Math.Round(Math.Max(0.0, radiusNm), MidpointRounding.AwayFromZero);
             // Only spoofing zones carry a nonzero reflect value; jamming sends zero.
-            double reflectDeg = Kind == GpsInterferenceKind.Spoofing ? sourceRadius : 0.0;
-            double impactDeg = 0;
-            double maxInterfDeg = sourceRadius;
-            double targetDeg, targetLonDeg, targetAlt, targetVel;
+            double reflectNm = Kind == GpsInterferenceKind.Spoofing ? sourceRadius : 0.0;
+            double impact = 0;
+            double maxInterfNm = sourceRadius;
+            double targetLatRad, targetLonRad, targetAlt, targetVel;
             // Without a spoof target the zone center is used, and altitude falls back to 0.
-            targetDeg = DegToRad(SpoofTargetLatDeg.HasValue ? SpoofTargetLatDeg.Value : LatitudeDeg);
-            targetLonDeg = DegToRad(SpoofTargetLonDeg.HasValue ? SpoofTargetLonDeg.Value : LongitudeDeg);
+            targetLatRad = DegToRad(SpoofTargetLatDeg.HasValue ? SpoofTargetLatDeg.Value : LatitudeDeg);
+            targetLonRad = DegToRad(SpoofTargetLonDeg.HasValue ? SpoofTargetLonDeg.Value : LongitudeDeg);
             targetAlt = Math.Round(SpoofTargetAltFt.HasValue ? SpoofTargetAltFt.Value : 0.0, MidpointRounding.AwayFromZero);
             targetVel = 0;
 
@@ -146,8 +146,8 @@ namespace NORRIDOR.Velveno.Core.Classes
             return string.Format(
                 CultureInfo.InvariantCulture,
                 "Pt{0:0.###############};{1:0.###############};{2:0};{3:0};{4:0};{5:0.###############};{6:0.###############};{7:0};{8:0};",
-                signalDeg, signalLonDeg, reflectDeg, impactDeg, maxInterfDeg,
-                targetDeg, targetLonDeg, targetAlt, targetVel);
+                signalLatRad, signalLonRad, reflectNm, impact, maxInterfNm,
+                targetLatRad, targetLonRad, targetAlt, targetVel);
         }
 
         private static double DegToRad(double deg)

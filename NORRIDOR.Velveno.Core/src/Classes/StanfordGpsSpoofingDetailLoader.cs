@@ -39,17 +39,17 @@ namespace NORRIDOR.Velveno.Core.Classes
         }
 
         /// <summary>
-        /// Key is "facility-year-month:eventId" from the file's three parent folder names. Example:
-        /// ".../X/2024/05/beforeAndDuringSpoofing.json" with event "7" gives "X-2024-05:7". Missing
+        /// Key is "year-month-day:eventId" from the file's three parent folder names. Example:
+        /// ".../2024/05/14/beforeAndDuringSpoofing.json" with event "7" gives "2024-05-14:7". Missing
         /// parents fall back to "00" and "0000".
         /// </summary>
         public static string BuildKeyFromPath(string path, string eventId)
         {
             var day = new DirectoryInfo(Path.GetDirectoryName(path));
-            var month = day.Name;
-            var year = day.Parent != null ? day.Parent.Name : "00";
-            var facility = day.Parent != null && day.Parent.Parent != null ? day.Parent.Parent.Name : "0000";
-            return string.Format(CultureInfo.InvariantCulture, "{0}-{1}-{2}:{3}", facility, year, month, eventId);
+            var dayName = day.Name;
+            var month = day.Parent != null ? day.Parent.Name : "00";
+            var year = day.Parent != null && day.Parent.Parent != null ? day.Parent.Parent.Name : "0000";
+            return string.Format(CultureInfo.InvariantCulture, "{0}-{1}-{2}:{3}", year, month, dayName, eventId);
         }
 
         public static IReadOnlyList<GpsSpoofingDetail> LoadFile(string path)
