@@ -41,18 +41,18 @@ namespace NORRIDOR.Velveno.UI
             // line gets a trailing '^', so an empty message yields "^".
             foreach (string s in MessageText.Text.Replace("\r\n", "^").Replace("\n", "^").Replace("\r", "^").Replace("=", "").ToUpper().Split('^'))
             {
-                string UpperText = "";
+                string wrapped = "";
                 string rest = s;
 
                 // Lines are cut every 39 characters, even mid-word. An 85-character line becomes
                 // 39^39^7^.
                 while (rest.Length > 39)
                 {
-                    UpperText += rest.Substring(0, 39) + "^";
+                    wrapped += rest.Substring(0, 39) + "^";
                     rest = rest.Substring(39);
                 }
-                UpperText += rest;
-                this.AcarsMessageFormatted += UpperText + "^";
+                wrapped += rest;
+                this.AcarsMessageFormatted += wrapped + "^";
             }
             this.DialogResult = DialogResult.OK;
             this.Close();
@@ -64,25 +64,25 @@ namespace NORRIDOR.Velveno.UI
         /// </summary>
         public static System.Collections.Generic.List<string> GetWordGroups(string text, int limit)
         {
-            var skipBefore = new[] { " ", "\r\n", "\n" };
+            var separators = new[] { " ", "\r\n", "\n" };
 
-            var groups = text.Split(skipBefore, StringSplitOptions.None); // Breaks into individual words
+            var words = text.Split(separators, StringSplitOptions.None); // Breaks into individual words
 
             var result = new List<string>();
 
             var current = "";
-            foreach (var group in groups)
+            foreach (var word in words)
             {
-                if (!string.IsNullOrWhiteSpace(group))
+                if (!string.IsNullOrWhiteSpace(word))
                 {
-                    var next = string.Join(" ", current, group).Trim();
+                    var next = string.Join(" ", current, word).Trim();
 
                     // Because the test is >=, a joined group never reaches limit. Only a single
                     // long word can; as the first word it starts the first group, not an empty one.
                     if (next.Length >= limit && current.Length > 0)
                     {
                         result.Add(current);
-                        current = group;
+                        current = word;
                     }
                     else
                     {

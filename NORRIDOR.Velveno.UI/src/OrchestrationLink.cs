@@ -38,7 +38,7 @@ namespace NORRIDOR.Velveno.UI
         {
             if (!recovery.TryRequest(utcNow())) return;
             lastStateQuery = utcNow();
-            var diagnostic = StateDiagnostic; if (diagnostic != null) diagnostic("Baseline query | requester=" + requesterId + " | reason=" + reason + " | session=" + compactState.Session + " | revision=" + compactState.Revision);
+            StateDiagnostic?.Invoke("Baseline query | requester=" + requesterId + " | reason=" + reason + " | session=" + compactState.Session + " | revision=" + compactState.Revision);
             // Reason and session are URI-escaped because '|' separates fields and the receiver
             // unescapes each field after splitting.
             send(Prefix + "QUERY|" + Guid.NewGuid().ToString("N") + "|" + requesterId + "|turnaround|" + Uri.EscapeDataString(reason) + "|" + Uri.EscapeDataString(compactState.Session) + "|" + compactState.Revision + "\n");
@@ -89,12 +89,10 @@ namespace NORRIDOR.Velveno.UI
                     // holds a known state. Otherwise the current view is kept.
                     if (compactState.Apply(line, utcNow(), out view))
                     {
-                        double age;
                         var recoveredAge = recovery.AgeSeconds(utcNow());
                         if (recoveredAge.HasValue)
                         {
-                            age = recoveredAge.Value;
-                            StateDiagnostic?.Invoke("State recovered | seconds=" + age.ToString("F3", System.Globalization.CultureInfo.InvariantCulture));
+                            StateDiagnostic?.Invoke("State recovered | seconds=" + recoveredAge.Value.ToString("F3", System.Globalization.CultureInfo.InvariantCulture));
                         }
                         lastStateReceivedUtc = utcNow();
                         recovery.Reset();
@@ -282,7 +280,7 @@ namespace NORRIDOR.Velveno.UI
                 RequestCompanies();
             }
         }
-        private void SetCompanyStatus(string text) { CompanyStatus = text; var changed = CompanyStatusChanged; if (changed != null) changed(text); }
+        private void SetCompanyStatus(string text) { CompanyStatus = text; CompanyStatusChanged?.Invoke(text); }
     }
     internal static class RemoteGpsStatusMapper
     {

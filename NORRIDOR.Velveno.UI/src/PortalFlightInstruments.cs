@@ -37,8 +37,8 @@ namespace NORRIDOR.Velveno.UI
         public double? Mach(double tas)
         {
             if(!OutsideAirTemperature.HasValue || double.IsNaN(tas) || double.IsInfinity(tas) || tas<0 || tas>2000) return null;
-            double metresPerSecond=tas * 0.5144444444444445, gamma=401.874018, sat=OutsideAirTemperature.Value+273.15;
-            return metresPerSecond/Math.Sqrt(gamma*sat);
+            double metresPerSecond=tas * 0.5144444444444445, gammaR=401.874018, sat=OutsideAirTemperature.Value+273.15;
+            return metresPerSecond/Math.Sqrt(gammaR*sat);
         }
     }
 }

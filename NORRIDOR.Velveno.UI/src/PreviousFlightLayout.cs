@@ -44,15 +44,15 @@ namespace NORRIDOR.Velveno.UI
 
         internal static string Fuel(FinalReportSnapshot report,bool arrival,bool pounds)
         {
-            double kg;
+            double fuel;
             // Unparsable, NaN, infinite or negative fuel shows "---.-" instead of a number.
-            if(!double.TryParse(Value(report,arrival?"ARRIVAL FUEL T":"DEPARTURE FUEL KG"),NumberStyles.Float,CultureInfo.InvariantCulture,out kg) || double.IsNaN(kg) || double.IsInfinity(kg) || kg<0) return "---.-";
+            if(!double.TryParse(Value(report,arrival?"ARRIVAL FUEL T":"DEPARTURE FUEL KG"),NumberStyles.Float,CultureInfo.InvariantCulture,out fuel) || double.IsNaN(fuel) || double.IsInfinity(fuel) || fuel<0) return "---.-";
             // Departure fuel is held in kilograms and shown in tonnes; arrival fuel is already in
             // tonnes.
-            if(!arrival) kg/=1000d;
+            if(!arrival) fuel/=1000d;
             // Dividing by 0.45359237 kg per pound converts mass to pounds, e.g. 10.0 becomes 22.0.
-            if(pounds) kg/=.45359237;
-            return kg.ToString("0.0",CultureInfo.InvariantCulture);
+            if(pounds) fuel/=.45359237;
+            return fuel.ToString("0.0",CultureInfo.InvariantCulture);
         }
 
         /// <summary>

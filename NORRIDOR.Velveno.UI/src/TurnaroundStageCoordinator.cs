@@ -167,8 +167,7 @@ namespace NORRIDOR.Velveno.UI
             {
                 // MD5 yields exactly 16 bytes, which a Guid requires; "N" formats it as 32 hex
                 // digits, giving the same id for the same input across restarts.
-                var hash = new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(value)));
-                return hash.ToString("N");
+                return new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(value))).ToString("N");
             }
         }
 

@@ -100,12 +100,12 @@ namespace NORRIDOR.Velveno.Shared
         }
         public string Azf(string baseline, decimal plannedFuelKg, bool pounds = false)
         {
-            var base10 = Regex.Match(baseline ?? "", @"(?m)^- OWT/(\d+)");
+            var owt = Regex.Match(baseline ?? "", @"(?m)^- OWT/(\d+)");
             string r = Set(baseline, @"- FWT/", ToUnits(FuelKg, pounds), "000000");
             r = Set(r, @"- TOW/", ToUnits(TakeoffWeightKg, pounds), "000000");
             // The OWT line shifts by the final-minus-planned fuel. Planned 20000 with final 21000
             // adds 1000.
-            if (base10.Success) r = Set(r, @"- OWT/", Parse(base10.Groups[1].Value) + ToUnits(FuelKg - plannedFuelKg, pounds), "000000");
+            if (owt.Success) r = Set(r, @"- OWT/", Parse(owt.Groups[1].Value) + ToUnits(FuelKg - plannedFuelKg, pounds), "000000");
             return r;
         }
         public string Detailed(string baseline, bool pounds = false)
