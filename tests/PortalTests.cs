@@ -139,7 +139,7 @@ namespace NORRIDOR.Velveno.Tests
             Form(new PortalClient(portal.Url, "t"));
             await Sync();
             form.Send("addon=GROUND.HANDLING;;;;V1|STATE3|s1|5|BASE|TA-1|ARRIVAL|AUTO|DEBOARDING|None|D-ABCD|0");
-            Assert.True(form.Until(() => form.Field<OrchestrationLink>("turnaroundStageCoordinator").CurrentCycleId == "TA-1"));
+            Assert.True(form.Until(() => form.Field<OrchestrationLink>("orchestrationLink").CurrentCycleId == "TA-1"));
             form.Member("_departureTurnaroundRequestedByInit", true);
             form.Member("_departureTurnaroundRequestedUtc", (DateTime?)DateTime.UtcNow);
             form.Member("UpdateTelemetryAsync");

@@ -23,7 +23,7 @@ namespace NORRIDOR.Velveno.UI
             this.metroLabel9 = new MetroFramework.Controls.MetroLabel();
             this.ShortAirlineCodeBox = new MetroFramework.Controls.MetroTextBox();
             this.LongAirlineCodeBox = new MetroFramework.Controls.MetroTextBox();
-            this.folderBrowserDialog1 = new System.Windows.Forms.FolderBrowserDialog();
+            this.RouteFolderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
             this.RouteBrowse = new MetroFramework.Controls.MetroButton();
             this.metroLabel16 = new MetroFramework.Controls.MetroLabel();
             this.AcarsLogonBox = new MetroFramework.Controls.MetroTextBox();
@@ -50,8 +50,8 @@ namespace NORRIDOR.Velveno.UI
             this.RouteUplinkTile = new MetroTile();
             this.WindUplinkTile = new MetroTile();
             this.PlanUplinkTile = new MetroTile();
-            this.metroButton1 = new MetroFramework.Controls.MetroButton();
-            this.metroButton2 = new MetroFramework.Controls.MetroButton();
+            this.CloseButton = new MetroFramework.Controls.MetroButton();
+            this.MinimiseButton = new MetroFramework.Controls.MetroButton();
             this.TechLogSyncDebugBox = new MetroFramework.Controls.MetroTextBox();
             this.GpsInterferenceHeaderLabel = new MetroFramework.Controls.MetroLabel();
             this.GpsInterferenceEnabledLabel = new MetroFramework.Controls.MetroLabel();
@@ -516,27 +516,27 @@ namespace NORRIDOR.Velveno.UI
             this.NORRIDORSentSecond.Text = "---";
             this.NORRIDORSentSecond.Theme = MetroFramework.MetroThemeStyle.Dark;
             //
-            // metroButton1
+            // CloseButton
             //
-            this.metroButton1.Location = new System.Drawing.Point(544, 14);
-            this.metroButton1.Margin = new System.Windows.Forms.Padding(4, 4, 4, 4);
-            this.metroButton1.Name = "metroButton1";
-            this.metroButton1.Size = new System.Drawing.Size(41, 29);
-            this.metroButton1.TabIndex = 73;
-            this.metroButton1.Text = "X";
-            this.metroButton1.Theme = MetroFramework.MetroThemeStyle.Dark;
-            this.metroButton1.Click += metroButton1_Click_1;
+            this.CloseButton.Location = new System.Drawing.Point(544, 14);
+            this.CloseButton.Margin = new System.Windows.Forms.Padding(4, 4, 4, 4);
+            this.CloseButton.Name = "CloseButton";
+            this.CloseButton.Size = new System.Drawing.Size(41, 29);
+            this.CloseButton.TabIndex = 73;
+            this.CloseButton.Text = "X";
+            this.CloseButton.Theme = MetroFramework.MetroThemeStyle.Dark;
+            this.CloseButton.Click += CloseButton_Click;
             //
-            // metroButton2
+            // MinimiseButton
             //
-            this.metroButton2.Location = new System.Drawing.Point(499, 14);
-            this.metroButton2.Margin = new System.Windows.Forms.Padding(4, 4, 4, 4);
-            this.metroButton2.Name = "metroButton2";
-            this.metroButton2.Size = new System.Drawing.Size(41, 29);
-            this.metroButton2.TabIndex = 74;
-            this.metroButton2.Text = "_";
-            this.metroButton2.Theme = MetroFramework.MetroThemeStyle.Dark;
-            this.metroButton2.Click += metroButton2_Click;
+            this.MinimiseButton.Location = new System.Drawing.Point(499, 14);
+            this.MinimiseButton.Margin = new System.Windows.Forms.Padding(4, 4, 4, 4);
+            this.MinimiseButton.Name = "MinimiseButton";
+            this.MinimiseButton.Size = new System.Drawing.Size(41, 29);
+            this.MinimiseButton.TabIndex = 74;
+            this.MinimiseButton.Text = "_";
+            this.MinimiseButton.Theme = MetroFramework.MetroThemeStyle.Dark;
+            this.MinimiseButton.Click += MinimiseButton_Click;
             //
             // TechLogSyncDebugBox
             //
@@ -657,8 +657,8 @@ namespace NORRIDOR.Velveno.UI
             this.Controls.Add(this.GpsInterferenceEnabledToggle);
             this.Controls.Add(this.GpsInterferenceEnabledLabel);
             this.Controls.Add(this.GpsInterferenceHeaderLabel);
-            this.Controls.Add(this.metroButton2);
-            this.Controls.Add(this.metroButton1);
+            this.Controls.Add(this.MinimiseButton);
+            this.Controls.Add(this.CloseButton);
             this.Controls.Add(this.RouteBrowse);
             this.Controls.Add(this.metroLabel11);
             this.Controls.Add(this.NORRIDORRouteFolderBox);
@@ -721,7 +721,7 @@ namespace NORRIDOR.Velveno.UI
         private MetroLabel metroLabel9;
         private MetroTextBox ShortAirlineCodeBox;
         private MetroTextBox LongAirlineCodeBox;
-        private System.Windows.Forms.FolderBrowserDialog folderBrowserDialog1;
+        private System.Windows.Forms.FolderBrowserDialog RouteFolderBrowserDialog;
         private MetroButton RouteBrowse;
         private MetroLabel metroLabel16;
         private MetroTextBox AcarsLogonBox;
@@ -748,8 +748,8 @@ namespace NORRIDOR.Velveno.UI
         private MetroTile RouteUplinkTile;
         private MetroTile WindUplinkTile;
         private MetroTile PlanUplinkTile;
-        private MetroButton metroButton1;
-        private MetroButton metroButton2;
+        private MetroButton CloseButton;
+        private MetroButton MinimiseButton;
         private MetroTextBox ServerPort;
         private MetroTextBox ServerIP;
         private MetroTile HoppieConnection;

@@ -34,9 +34,9 @@ namespace NORRIDOR.Velveno.UI
         // FUEL.READY; without one in time the vehicle is released again.
         private async Task<bool> WaitForFuelVehicleReadyAsync(string reason)
         {
-            string id = _fuelPreparationId = turnaroundStageCoordinator.BeginFuelPreparation(streamInfo, DateTime.UtcNow);
+            string id = _fuelPreparationId = orchestrationLink.BeginFuelPreparation(streamInfo, DateTime.UtcNow);
             UiDiagnosticsLog.Write(reason, "Fuel vehicle " + id + " requested.");
-            bool ready = await turnaroundStageCoordinator.WaitForFuelReadyAsync(id, FuelReadyTimeout, CancellationToken.None);
+            bool ready = await orchestrationLink.WaitForFuelReadyAsync(id, FuelReadyTimeout, CancellationToken.None);
             if (!ready && _fuelPreparationId == id) CancelFuelVehiclePreparation();
             UiDiagnosticsLog.Write(reason, "Fuel vehicle " + id + (ready ? " ready." : " not ready."));
             return ready;
@@ -54,7 +54,7 @@ namespace NORRIDOR.Velveno.UI
         {
             _localFuelSessionActive = false;
             if (_fuelPreparationId == null) return;
-            turnaroundStageCoordinator.CancelFuelPreparation(_fuelPreparationId, streamInfo);
+            orchestrationLink.CancelFuelPreparation(_fuelPreparationId, streamInfo);
             _fuelPreparationId = null;
         }
 

@@ -14,7 +14,7 @@ namespace NORRIDOR.Velveno.UI
         private const string CduKeyVariable = "Qs75";
         private readonly NorridorSocket NORRIDORSocket = new NorridorSocket();
         private readonly Timer norridorRateTimer = new Timer { Interval = 1000 };
-        private OrchestrationLink turnaroundStageCoordinator;
+        private OrchestrationLink orchestrationLink;
         private string NORRIDORReg = "";
         private bool _norridorRegistrationReceived;
         private string[] FuelBits = new string[11];
@@ -23,7 +23,7 @@ namespace NORRIDOR.Velveno.UI
 
         private void StartNorridorLink()
         {
-            turnaroundStageCoordinator = new OrchestrationLink(line => NORRIDORSocket.SendMessage(line));
+            orchestrationLink = new OrchestrationLink(line => NORRIDORSocket.SendMessage(line));
             NORRIDORSocket.LineReceived += line => OnUiThread(() => ObserveNorridorLine(line));
             NORRIDORSocket.Connected += () => OnUiThread(NorridorConnected);
             NORRIDORSocket.Lost += () => OnUiThread(() => NORRIDORStatusTile.Text = "Lost — reconnecting");
@@ -50,7 +50,7 @@ namespace NORRIDOR.Velveno.UI
         {
             NORRIDORStatusTile.Text = "Connected — " + ServerIP.Text.Trim() + ":" + ServerPort.Text.Trim();
             _norridorRegistrationReceived = false;
-            turnaroundStageCoordinator.ResetSession(null);
+            orchestrationLink.ResetSession(null);
             ClearScreen();
             DrawInitPage(false);
             DrawScratchpad();
@@ -60,7 +60,7 @@ namespace NORRIDOR.Velveno.UI
         {
             if (line.StartsWith("addon=GROUND.", StringComparison.Ordinal))
             {
-                turnaroundStageCoordinator.ObserveNorridorLine(line);
+                orchestrationLink.ObserveNorridorLine(line);
                 return;
             }
             string[] split = line.Split('=');

@@ -57,15 +57,15 @@ namespace NORRIDOR.Velveno.UI
         }
 
         // X closes the window.
-        private void metroButton1_Click_1(object sender, EventArgs e) => Close();
+        private void CloseButton_Click(object sender, EventArgs e) => Close();
 
         // _ minimises it.
-        private void metroButton2_Click(object sender, EventArgs e) => WindowState = FormWindowState.Minimized;
+        private void MinimiseButton_Click(object sender, EventArgs e) => WindowState = FormWindowState.Minimized;
 
         private void RouteBrowse_Click(object sender, EventArgs e)
         {
-            folderBrowserDialog1.SelectedPath = NORRIDORRouteFolderBox.Text;
-            if (folderBrowserDialog1.ShowDialog(this) == DialogResult.OK) NORRIDORRouteFolderBox.Text = folderBrowserDialog1.SelectedPath;
+            RouteFolderBrowserDialog.SelectedPath = NORRIDORRouteFolderBox.Text;
+            if (RouteFolderBrowserDialog.ShowDialog(this) == DialogResult.OK) NORRIDORRouteFolderBox.Text = RouteFolderBrowserDialog.SelectedPath;
         }
     }
 }

@@ -35,7 +35,7 @@ namespace NORRIDOR.Velveno.UI
             }
             if (SplitLine[1].Equals("53"))
             {
-                this.ActiveVelveno = 4; // Crew Page
+                this.ActiveVelveno = (int)VelvenoPage.Crew;
                 this.AcarsMenuActive = true;
                 this.ClearScreen();
                 this.DrawCrewMenu();
@@ -102,16 +102,16 @@ namespace NORRIDOR.Velveno.UI
                 // The request token from BeginCompanyInit lets a later INIT DATA request supersede
                 // this one, so the turnaround is completed only if the token is still current
                 // after the uplink await.
-                var turnaroundRequest = turnaroundStageCoordinator.BeginCompanyInit();
+                var turnaroundRequest = orchestrationLink.BeginCompanyInit();
 
                 // The XML is written whether or not the uplink succeeded, so the reset page state
                 // is persisted either way.
                 bool hoppieUplinkSucceeded = await DispatchDataUplinkAsync("full");
                 WriteXML();
 
-                if (hoppieUplinkSucceeded && turnaroundStageCoordinator.IsCompanyInitCurrent(turnaroundRequest))
+                if (hoppieUplinkSucceeded && orchestrationLink.IsCompanyInitCurrent(turnaroundRequest))
                 {
-                    turnaroundStageCoordinator.CompleteCompanyInit(
+                    orchestrationLink.CompleteCompanyInit(
                         turnaroundRequest,
                         _activePortalFlightId?.ToString(CultureInfo.InvariantCulture),
                         NORRIDORReg,
@@ -164,12 +164,9 @@ namespace NORRIDOR.Velveno.UI
                 else if (FltNumber.Length > 0 && FltNumber.Length < 5)
                 {
                     AcarsFinalRepTimer.Enabled = false;
-                    AcarsFinalRepTimer.Enabled = false;
                     Acars.Reset(true, CloudUserName.Text.Trim());
                     ResetExtendedAcarsPages(false);
                     ResetFinalLoadsheetEngineRuntimeState();
-
-                    RestoreConfiguredAirlineIdentity();
 
                     RestoreConfiguredAirlineIdentity();
                     Acars.FltNo = FltNumber;
@@ -243,7 +240,7 @@ namespace NORRIDOR.Velveno.UI
                         // it gives 12500 kg.
                         double manualFuelKg = LoadSheetFuel * 1000D / (UnitsOfMeasure == "LB" ? 2.2046226218487757D : 1D);
                         // Entries above 200000 kg are rejected, as are negative, NaN and infinite
-                        // values, and scratchpads of five characters or more.
+                        // values, and scratchpads of six characters or more.
                         if (manualFuelKg <= 200000D)
                         {
                             Acars.InitFobOverrideKg = manualFuelKg;
@@ -265,29 +262,27 @@ namespace NORRIDOR.Velveno.UI
                                 {
                                     CDU_FuelStr = ((Convert.ToDouble(Acars.FOB.Replace("_", "").Trim())) * 1000).ToString("0");
                                 }
-                                string fuelBitComand = "";
+                                string fuelBitCommand = "";
 
                                 // The first nine FuelBits fields are copied unchanged ahead of the
                                 // fuel quantity, and FuelBits[10] is appended after it, giving an
                                 // eleven-field Qs438 command.
                                 for (int i = 0; i < 9; i++)
                                 {
-                                    fuelBitComand += FuelBits[i] + ";";
+                                    fuelBitCommand += FuelBits[i] + ";";
                                 }
-
-                                double WhatisThis = Convert.ToDouble(CDU_FuelStr);
 
                                 // The pound figure is converted back to kilograms for the local
                                 // fuel target, so 12566 lb becomes about 5700 kg.
-                                streamInfo.FuelRequestedKgs = (int)Math.Round(WhatisThis / 2.20462);
+                                streamInfo.FuelRequestedKgs = (int)Math.Round(Convert.ToDouble(CDU_FuelStr) / 2.20462);
                                 SetLocalFuelTarget(streamInfo.FuelRequestedKgs.GetValueOrDefault());
 
-                                fuelBitComand += CDU_FuelStr + ";";
-                                fuelBitComand += FuelBits[10] + ";";
+                                fuelBitCommand += CDU_FuelStr + ";";
+                                fuelBitCommand += FuelBits[10] + ";";
 
                                 if (CDU_FuelStr.Length > 1)
                                 {
-                                    NORRIDORSocket.SendMessage("Qs438=" + fuelBitComand + "\n");
+                                    NORRIDORSocket.SendMessage("Qs438=" + fuelBitCommand + "\n");
                                 }
                             }
                             // A valid fuel entry returns here; every other path through this key
@@ -316,14 +311,14 @@ namespace NORRIDOR.Velveno.UI
             }
             if (SplitLine[1].Equals("46"))
             {
-                this.ActiveVelveno = 0;
+                this.ActiveVelveno = (int)VelvenoPage.Menu;
                 this.AcarsMenuActive = true;
                 this.ClearScreen();
                 this.DrawAcarsMenu();
             }
             if (SplitLine[1].Equals("50"))
             {
-                this.ActiveVelveno = 3; // Init Page 2
+                this.ActiveVelveno = (int)VelvenoPage.InitAfterOff;
                 this.AcarsMenuActive = true;
                 this.ClearScreen();
                 this.DrawInitPage2(false);
@@ -358,8 +353,7 @@ namespace NORRIDOR.Velveno.UI
                 }
 
                 string val = mwords[1].Contains("Sev") ? "1" : "0";
-                string line = code + "=" + val + ";6;082547\n";
-                NORRIDORSocket.SendMessage(line);
+                NORRIDORSocket.SendMessage(code + "=" + val + ";6;082547\n");
                 // The short delay separates the malfunction write from the following Qi130
                 // command, so both are not sent back to back.
                 await Task.Delay(200);
@@ -398,10 +392,10 @@ namespace NORRIDOR.Velveno.UI
                 // Turnaround stage fields are copied before the authorization checks, so
                 // streamInfo is current even when nothing is queued.
                 TryStartInitDepartureTurnaround();
-                streamInfo.TurnaroundCycleId = turnaroundStageCoordinator.CurrentCycleId;
-                streamInfo.TurnaroundRevision = turnaroundStageCoordinator.CurrentRevision;
-                streamInfo.TurnaroundMode = turnaroundStageCoordinator.CurrentMode;
-                streamInfo.TurnaroundSnapshot = turnaroundStageCoordinator.CurrentSnapshot;
+                streamInfo.TurnaroundCycleId = orchestrationLink.CurrentCycleId;
+                streamInfo.TurnaroundRevision = orchestrationLink.CurrentRevision;
+                streamInfo.TurnaroundMode = orchestrationLink.CurrentMode;
+                streamInfo.TurnaroundSnapshot = orchestrationLink.CurrentSnapshot;
                 if (aircraftCheckoutClient == null || !aircraftCheckoutClient.IsAuthorized)
                 {
                     aircraftCheckoutClient?.ReportTurnaroundTelemetryIdle("portal authorization required");
